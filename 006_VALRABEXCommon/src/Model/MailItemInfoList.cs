@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace VALRABEX.Common.Model
+{
+    /// <summary>
+    /// List of the mail items
+    /// </summary>
+    public class MailItemInfoList : List<MailItemInfo>
+    {
+    }
+}

@@ -21,6 +21,11 @@ namespace VALRABEX.Common {
 		public ToolContextOptions MailOptions { get; set; }
 
 		/// <summary>
+		/// Options of the hosting program, as the CRM backend factory hands them on
+		/// </summary>
+		public static ToolContextOptions GlobalOptions { get; set; }
+
+		/// <summary>
 		/// AddIn wrapper instance
 		/// </summary>
 		public AddInWrapper AddInWrapper { get; set; }

@@ -82,6 +82,31 @@ namespace VALRABEX.Common
             this.Add(option, value);
         }
 
+        /// <summary>
+        /// Options read from the public properties of another object, such as the program's
+        /// global options.
+        /// </summary>
+        public class ToolContextOptionsWrapper : ToolContextOptions {
+            private readonly object target;
+
+            public ToolContextOptionsWrapper(object target) {
+                this.target = target;
+            }
+
+            public override bool IsSet(string id) {
+                return target.GetType().GetProperty(id) != null || base.IsSet(id);
+            }
+
+            public override bool ContainsKey(string id) {
+                return IsSet(id);
+            }
+
+            public override string S(string id) {
+                System.Reflection.PropertyInfo p = target.GetType().GetProperty(id);
+                return p != null ? "" + p.GetValue(target, null) : base.S(id);
+            }
+        }
+
         public virtual void ApplyOverrideOptionValues(string optionValues) {
             var overrides = optionValues ?? "";
             // Both ';' and ',' separate pairs, so a value containing either is split apart. Pairs

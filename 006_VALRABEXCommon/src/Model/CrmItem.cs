@@ -10,7 +10,6 @@ using VALRABEX.Common.Model;
 using System;
 
 using System.Collections.Generic;
-using VALRABEX.Common.Controls;
 
 namespace VALRABEX.Common.Model
 {

@@ -80,7 +80,6 @@ namespace VALRABEX.Common.Model
     /// <summary>
     /// Field kinds used by CrmFieldDescription.
     /// </summary>
-    public enum CrmFieldTypeEnum { FieldTypeText, FieldTypeSelectLink, FieldTypeText4, FieldTypeDateTime, FieldTypeSelect, FieldTypeRadio, FieldTypeBoolean, FieldTypeInt }
 
 
     public class CrmFieldDescription

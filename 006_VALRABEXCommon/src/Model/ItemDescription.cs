@@ -484,7 +484,10 @@ namespace VALRABEX.Common.Model
             DateType=7,
             TimeType=8,
             DateTimeType=9,
-            LinkType=10
+            LinkType=10,
+            Date=DateType,
+            Time=TimeType,
+            DateTime=DateTimeType
         }
         [XmlAttribute]
         public string name;                                 // field name in any repository (real)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALRABEX.Utility;
 using System.Web;
 
 namespace VALRABEX.Common.Model

@@ -13,7 +13,7 @@ namespace VALRABEX.Common.Model
         /// Members are numbered from 0 by position, so inserting or reordering changes the values
         /// behind any cast or stored number.
         /// </summary>
-        RSNever, RSReminder, RS1Minute, RS5Minutes, RS10Minutes, RS15Minutes, RS30Minutes, RS1Hour
+        RSNever, RSReminder, RS1Minute, RS5Minutes, RS10Minutes, RS15Minutes, RS30Minutes, RS1Hour, repDisable
     }
 
     public enum ShedulerSettings

@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Resources;
 using System.Xml.Serialization;
 using System.Windows.Forms;
-using GrinMark;
 using VALRABEX.Common.Model;
 using ILog = log4net.ILog;
 using LogManager = log4net.LogManager;

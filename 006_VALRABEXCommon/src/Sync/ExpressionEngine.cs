@@ -92,8 +92,8 @@ namespace VALRABEX.Common.Sync {
             object o = Activator.CreateInstance(type);
 
             // In case the code or its inner classes are trying to find
-            // their references
-            type.Assembly.ModuleResolve += Assembly_ModuleResolve;
+            // their references (Mono has no ModuleResolve event and throws on adding a handler)
+            try { type.Assembly.ModuleResolve += Assembly_ModuleResolve; } catch (NullReferenceException) { }
             
             object retVal = type.GetMethod("GetValue").Invoke(o, new object[] { src, dst });
             return retVal;

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using GrinMark;
 using VALRABEX.Common.Model;
 using VALRABEX.Common;
 using ILog = log4net.ILog;

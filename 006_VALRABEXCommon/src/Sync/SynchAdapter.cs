@@ -163,6 +163,14 @@ namespace VALRABEX.Common.Sync {
         public abstract string[] FindItems(string itemType, Hashtable searchValues, int maxItems);
 
         /// <summary>
+        /// Relates two items of this repository; adapters that can do it override this.
+        /// </summary>
+        public virtual bool RelateItems(string relationId, DataItem fromItem, DataItem toItem) {
+            log.Debug("RelateItems is not implemented");
+            return false;
+        }
+
+        /// <summary>
         /// Cause the event to be fired.
         /// </summary>
         public void FireRelateItem(string relationId, DataItem fromItem, DataItem toItem) {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
-using VALRABEX.Common.MessageUtil;
 using log4net;
 
 

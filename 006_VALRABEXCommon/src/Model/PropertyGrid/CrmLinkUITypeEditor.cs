@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;         // WindowsFormsComponentEditor
 using System.ComponentModel;              // Component, PropertyDescriptor,
 // ITypeDescriptorContext, TypeConverter
-using VALRABEX.Common.MessageUtil;
 using log4net;
 
 namespace VALRABEX.Common.Model.PropertyGrid

@@ -1,0 +1,9 @@
+namespace VALRABEX.Common.License
+{
+    public enum ProductFeature
+    {
+        PFConnection,
+        Sync,
+        CanSugar
+    }
+}

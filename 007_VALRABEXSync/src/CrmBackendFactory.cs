@@ -165,6 +165,15 @@ namespace VALRABEX.Sync
         public abstract bool InitConnector(IWin32Window parent, object connectionSettings, bool silent);
         public abstract bool TestConnection(object connectionSettings, out string errorMessage);
         public abstract bool TestUserConnection(UserSyncSettings uss, out string errorMessage);
+
+        /// <summary>
+        /// The user pairs the CRM lists for the profile; a CRM that keeps none gives no users.
+        /// </summary>
+        public virtual List<UserSyncSettings> LoadUsersFromCRM(ExchangeSugarSyncSettings esss, out string errorMessage)
+        {
+            errorMessage = null;
+            return new List<UserSyncSettings>();
+        }
         public virtual bool TestExchangeUserConnection(UserSyncSettings uss, out string errorMessage)
         {
             return ExchangeConnector.TestUserConnection(uss, out errorMessage);

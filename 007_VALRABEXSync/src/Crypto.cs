@@ -172,5 +172,14 @@ namespace VALRABEX.Sync
             return buffer;
         }
 
+        /// <summary>
+        /// The application secret as shipped. The vendor's encoding of it is not in the project,
+        /// so the text is handed on as it is.
+        /// </summary>
+        public static string Decode(byte[] data)
+        {
+            return Encoding.ASCII.GetString(data);
+        }
+
     }
 }

@@ -18,7 +18,7 @@ using Microsoft.Exchange.WebServices.Data;
 
 namespace VALRABEX.Sync
 {
-    public class ExchangeAdapterEws : SynchAdapter
+    public class ExchangeAdapter : SynchAdapter
     {
         public static ExtendedPropertyDefinition PidLidEmail1DisplayName = new ExtendedPropertyDefinition(
             DefaultExtendedPropertySet.Address,
@@ -126,10 +126,10 @@ namespace VALRABEX.Sync
         private Hashtable knownEnumValues = new Hashtable();
         private Hashtable itemProps = new Hashtable();
 
-        public ExchangeAdapterEws(ExchangeConnector connector)
+        public ExchangeAdapter(ExchangeConnector connector)
         {
 						this.Connector = connector;
-            ExchangeAdapterEws.Adapter = this;
+            ExchangeAdapter.Adapter = this;
             Init();
         }
         
@@ -245,7 +245,7 @@ namespace VALRABEX.Sync
             }
         }
 
-				public static ExchangeAdapterEws Adapter { get; set; }
+				public static ExchangeAdapter Adapter { get; set; }
 
 	  	public ExchangeConnector Connector { get; set; }
 	

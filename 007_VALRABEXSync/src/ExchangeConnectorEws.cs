@@ -15,7 +15,7 @@ using System.Net;
 
 namespace VALRABEX.Sync
 {
-    public class ExchangeConnectorEws : ITraceListener
+    public class ExchangeConnector : ITraceListener
     {
         private static ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -37,13 +37,13 @@ namespace VALRABEX.Sync
 
         private ExchangeVersion exchangeVersion = ExchangeVersion.Exchange2010_SP1;
 
-        public ExchangeConnectorEws()
+        public ExchangeConnector()
         {
             GO = Settings.GlobalOptions.SharedInstance;
             Init();
         }
 
-        public ExchangeConnectorEws(GlobalOptions go)
+        public ExchangeConnector(GlobalOptions go)
         {
             GO = go;
             Init();
@@ -849,7 +849,7 @@ namespace VALRABEX.Sync
 
         public static bool TestUserConnection(GlobalOptions go, UserSyncSettings uss, out string errorMessage)
         {
-            ExchangeConnectorEws ad = new ExchangeConnectorEws(go);
+            ExchangeConnector ad = new ExchangeConnector(go);
 
             ad.ExchangeVersion = uss.ExchangeSugarSyncSettings.ExchangeConnectionSettings.ExchangeVersion;
             ad.DisableSsl3 = uss.ExchangeSugarSyncSettings.ExchangeConnectionSettings.DisableSsl3;

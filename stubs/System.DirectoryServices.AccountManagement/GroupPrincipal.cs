@@ -8,18 +8,16 @@ namespace System.DirectoryServices.AccountManagement
     {
         internal const string Filter = "(|(objectClass=group)(objectClass=groupOfNames))";
 
-        private readonly List<string> memberDns = new List<string>();
+        private readonly List<string> memberDns;
 
         public GroupPrincipal(PrincipalContext context) : base(context)
         {
+            memberDns = new List<string>();
         }
 
         internal GroupPrincipal(PrincipalContext context, SearchResult result) : base(context, result)
         {
-            foreach (object dn in result.Properties["member"])
-            {
-                memberDns.Add(dn.ToString());
-            }
+            memberDns = Values(result, "member");
         }
 
         internal override string ClassFilter
@@ -40,7 +38,7 @@ namespace System.DirectoryServices.AccountManagement
                 foreach (string dn in memberDns)
                 {
                     SearchResult result = Context.FindEntry(Path, dn, UserPrincipal.Filter);
-                    if (result != null)
+                    if (result != null && UserPrincipal.IsUser(result))
                     {
                         members.Add(new UserPrincipal(Context, result));
                         continue;

@@ -1,4 +1,7 @@
 // Replacement for System.DirectoryServices.AccountManagement.Principal, written from the product's callers.
+using System.Collections.Generic;
+using System.Linq;
+
 namespace System.DirectoryServices.AccountManagement
 {
     /// <summary>
@@ -8,7 +11,7 @@ namespace System.DirectoryServices.AccountManagement
     public abstract class Principal
     {
         /// <summary>Attributes read with each found principal.</summary>
-        internal static readonly string[] LoadedProperties = { "cn", "member" };
+        internal static readonly string[] LoadedProperties = { "cn", "member", "objectClass" };
 
         private DirectoryEntry entry;
 
@@ -20,10 +23,21 @@ namespace System.DirectoryServices.AccountManagement
         internal Principal(PrincipalContext context, SearchResult result) : this(context)
         {
             Path = result.Path;
-            if (result.Properties["cn"].Count > 0)
+            Name = Values(result, "cn").FirstOrDefault();
+        }
+
+        /// <summary>The attribute's values as text; none when the result lacks it (Mono's result then gives null for it).</summary>
+        internal static List<string> Values(SearchResult result, string attribute)
+        {
+            List<string> values = new List<string>();
+            if (result.Properties.Contains(attribute))
             {
-                Name = result.Properties["cn"][0] as string;
+                foreach (object value in result.Properties[attribute])
+                {
+                    values.Add(value.ToString());
+                }
             }
+            return values;
         }
 
         public PrincipalContext Context { get; }

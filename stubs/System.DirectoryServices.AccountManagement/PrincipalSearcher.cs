@@ -35,7 +35,7 @@ namespace System.DirectoryServices.AccountManagement
                     {
                         found.Add(new GroupPrincipal(context, result));
                     }
-                    else
+                    else if (UserPrincipal.IsUser(result))
                     {
                         found.Add(new UserPrincipal(context, result));
                     }

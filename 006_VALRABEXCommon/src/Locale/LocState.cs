@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace VALRABEX.Common.Locale
@@ -41,13 +42,13 @@ namespace VALRABEX.Common.Locale
             }
         }
 
-        public LocState() : this(Path.Combine(Path.Combine(Path.GetDirectoryName(typeof(LocState).Assembly.Location), "Loc"), "Strings.txt"))
+        public LocState() : this(ResMgr.ResolvePath(Path.Combine("Loc", "Strings.txt")))
         {
         }
 
         public LocState(string file)
         {
-            DefineValue("InstallDir", Path.GetDirectoryName(typeof(LocState).Assembly.Location));
+            DefineValue("InstallDir", ResMgr.ResolvePath("").TrimEnd(Path.DirectorySeparatorChar));
             Load(file);
         }
 
@@ -65,8 +66,9 @@ namespace VALRABEX.Common.Locale
         }
 
         /// <summary>
-        /// "$name" gives the table's text for name, with defined values such as $ServiceId
-        /// filled in; a name the table lacks is returned as asked. Other text passes unchanged.
+        /// "$name" gives the table's text for name, with "$other" names in it filled in from the
+        /// defined values (such as $ServiceId), else from the table; a name the table lacks is
+        /// returned as asked. Other text passes unchanged.
         /// </summary>
         public string S(string key)
         {
@@ -75,9 +77,9 @@ namespace VALRABEX.Common.Locale
             string text;
             if (values.TryGetValue(name, out text)) return text;
             if (!strings.TryGetValue(name, out text)) return key;
-            foreach (KeyValuePair<string, string> v in values)
-                text = text.Replace("$" + v.Key, v.Value);
-            return text;
+            return Regex.Replace(text, @"\$([A-Za-z_][A-Za-z0-9_]*)", m =>
+                values.ContainsKey(m.Groups[1].Value) ? values[m.Groups[1].Value]
+                : strings.ContainsKey(m.Groups[1].Value) ? strings[m.Groups[1].Value] : m.Value);
         }
 
         public string SF(string key, params object[] args)

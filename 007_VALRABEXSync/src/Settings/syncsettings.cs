@@ -673,6 +673,16 @@ namespace VALRABEX.Sync.Settings
         public ExchangeVersion ExchangeVersion { get; set; }
 
         [XmlAttribute]
+        [LDisplayName("$attrExchangeTenantId")]
+        [LDescription("$attrExchangeTenantIdDescription")]
+        public string TenantId { get; set; }
+
+        [XmlAttribute]
+        [LDisplayName("$attrExchangeRBACforApps")]
+        [LDescription("$attrExchangeRBACforAppsDescription")]
+        public bool RBACforApps { get; set; }
+
+        [XmlAttribute]
         [LDisplayName("$attrExchangeUser")]
         [LDescription("$attrExchangeUserDescription")]
         public string User { get; set; }

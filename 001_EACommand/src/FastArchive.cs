@@ -12,6 +12,7 @@ using VALRABEX.Sync.Settings;
 using Microsoft.Exchange.WebServices.Data;
 using System.Reflection;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 using Newtonsoft.Json.Linq;
 
 namespace EACommand

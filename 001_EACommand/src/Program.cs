@@ -12,6 +12,7 @@ using VALRABEX.Sync.Journal;
 using VALRABEX.Sync.Processor;
 using VALRABEX.Common.Locale;
 using VALRABEX.Sync;
+using StringList = VALRABEX.Sync.StringList;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Diagnostics;
@@ -2014,7 +2015,7 @@ namespace EACommand {
          if (sss != null) {
             string option = overrideOptionValues.Split('=')[0];
             string value = overrideOptionValues.Split('=')[1];
-            ExchangeSugarSyncOption esso = 
+            SyncItemOptionValue esso = 
                sss.OptionValues.GetOptionValueById(option, true);
             esso.Value = value;
             sss.Save(testConfiguration);

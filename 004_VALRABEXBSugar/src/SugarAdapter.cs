@@ -111,8 +111,11 @@ namespace VALRABEX.B.Sugar
                 if (rdi.GetFieldType() == ModuleField.FieldType.DateTime)
                 {//format the date
                     // The value goes through + "" first, so a null field reaches the formatter as
-                    // an empty string.
-                    string val = DTUtils.makeSugarDateTime(item[rdi.name]+"", SugarWrapper.MakeZeroDateTime());
+                    // an empty string. A DateTime is sent in UTC, as the CRM keeps it and as
+                    // DTUtils.parseSugarDateTime reads it back (into local time).
+                    string val = item[rdi.name] is DateTime
+                        ? DTUtils.makeSugarDateTime(((DateTime)item[rdi.name]).ToUniversalTime(), SugarWrapper.MakeZeroDateTime())
+                        : DTUtils.makeSugarDateTime(item[rdi.name]+"", SugarWrapper.MakeZeroDateTime());
 
                     if (Verbose.VerboseSugarInfo)
                     {

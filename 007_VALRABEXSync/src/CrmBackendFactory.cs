@@ -12,7 +12,6 @@ using Microsoft.Win32;
 using VALRABEX.Common;
 using VALRABEX.Common.Locale;
 using System.Xml;
-using VALRABEX.Common.ExceptionHandling;
 using log4net;
 
 namespace VALRABEX.Sync

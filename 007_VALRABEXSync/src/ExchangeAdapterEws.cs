@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -208,7 +209,7 @@ namespace VALRABEX.Sync
             ModuleInfo mi4 = this.GetInfoFor("Tasks");
             MakeModulePropertySet(taskPropertySet, mi4);
 
-            // Keys have the form TypeName.ValueName, for example EmailAddressKey.Email1. They are
+            // Keys have the form TypeName.ValueName, for example EmailAddressKey.EmailAddress1. They are
             // used to resolve [..] selectors. The table is filled only once.
             if (this.knownEnumValues.Keys.Count == 0)
             {
@@ -227,9 +228,9 @@ namespace VALRABEX.Sync
                 }
             }
 
-            EmailExtendedProperties[EmailAddressKey.Email1] = Email1PropertyGroup;
-            EmailExtendedProperties[EmailAddressKey.Email2] = Email2PropertyGroup;
-            EmailExtendedProperties[EmailAddressKey.Email3] = Email3PropertyGroup;
+            EmailExtendedProperties[EmailAddressKey.EmailAddress1] = Email1PropertyGroup;
+            EmailExtendedProperties[EmailAddressKey.EmailAddress2] = Email2PropertyGroup;
+            EmailExtendedProperties[EmailAddressKey.EmailAddress3] = Email3PropertyGroup;
 
         }
 
@@ -1676,7 +1677,7 @@ namespace VALRABEX.Sync
 	/// <summary>
 	/// Turns the text inside [...] into one argument for an indexer or a Contains/get_Item call.
 	/// Text starting with a digit is parsed as an int, which falls back to 0 on bad input. Text
-	/// matching a known enum key such as "EmailAddressKey.Email1" becomes that enum value. Anything
+	/// matching a known enum key such as "EmailAddressKey.EmailAddress1" becomes that enum value. Anything
 	/// else returns null.
 	/// </summary>
 	private object[] GetItemPropertySelector(string propName, object exchangeItem, PropertySet propSet, string itemType)
@@ -1754,15 +1755,15 @@ namespace VALRABEX.Sync
 	    object value = null;
 	    if (propName == "Email1Address" && exchangeItem is Contact)
 	    {
-		value = ResolveContactAddress(exchangeItem as Contact, EmailAddressKey.Email1);
+		value = ResolveContactAddress(exchangeItem as Contact, EmailAddressKey.EmailAddress1);
 	    }
 	    else if (propName == "Email2Address" && exchangeItem is Contact)
 	    {
-		value = ResolveContactAddress(exchangeItem as Contact, EmailAddressKey.Email2);
+		value = ResolveContactAddress(exchangeItem as Contact, EmailAddressKey.EmailAddress2);
 	    }
 	    else if (propName == "Email3Address" && exchangeItem is Contact)
 	    {
-		value = ResolveContactAddress(exchangeItem as Contact, EmailAddressKey.Email3);
+		value = ResolveContactAddress(exchangeItem as Contact, EmailAddressKey.EmailAddress3);
 	    }
 	    else if (null != prop)
 	    {
@@ -1891,15 +1892,15 @@ namespace VALRABEX.Sync
 	    
 	    if (propName == "Email1Address" && exchangeItem is Contact)
 	    {
-		UpdateContactAddress(exchangeItem as Contact, EmailAddressKey.Email1, value);
+		UpdateContactAddress(exchangeItem as Contact, EmailAddressKey.EmailAddress1, value);
 	    }
 	    else if (propName == "Email2Address" && exchangeItem is Contact)
 	    {
-		UpdateContactAddress(exchangeItem as Contact, EmailAddressKey.Email2, value);
+		UpdateContactAddress(exchangeItem as Contact, EmailAddressKey.EmailAddress2, value);
 	    }
 	    else if (propName == "Email3Address" && exchangeItem is Contact)
 	    {
-		UpdateContactAddress(exchangeItem as Contact, EmailAddressKey.Email3, value);
+		UpdateContactAddress(exchangeItem as Contact, EmailAddressKey.EmailAddress3, value);
 	    }
 	    else if (null != prop)
 	    {
@@ -2707,5 +2708,84 @@ namespace VALRABEX.Sync
 		return false;
 	}
 
+		public static void DeleteExchangeItems(String itemId, String ioFileName, SynchAdapter adapter, bool moveToDeletedItems) {
+			// Hard delete is the default, and moving to Deleted Items happens only on request.
+			// Appointments are deleted without sending cancellations.
+			DeleteMode mode = DeleteMode.HardDelete;
+			if (moveToDeletedItems) {
+				mode = DeleteMode.MoveToDeletedItems;
+			}
+			if (!string.IsNullOrEmpty(itemId)) {
+				Item item = Item.Bind((adapter as ExchangeAdapter).Connector.Service, new ItemId(itemId));
+				// Bind throws for an id that does not exist, so this check does not cover missing
+				// items.
+				if (item != null) {
+					if (item is Appointment) {
+						(item as Appointment).Delete(mode, SendCancellationsMode.SendToNone);
+					} else {
+						item.Delete(mode);
+					}
+				}
+			} else {
+				// With no id, ids are read from the file one per line, and blank lines are
+				// skipped. Failures are logged, and the loop moves on to the next id.
+				if (!string.IsNullOrEmpty(ioFileName)) {
+
+					string[] ids = File.ReadAllLines(ioFileName);
+
+					int i = 1;
+					int d = 0;
+					foreach (var id in ids) {
+						string tr = (id ?? "").Trim();
+						if (!string.IsNullOrEmpty(tr)) {
+							Console.WriteLine("Deleting E " + i);
+							log.Debug("Deleting E: " + i + ":" + tr);
+							i++;
+							try {
+								Item item = Item.Bind((adapter as ExchangeAdapter).Connector.Service, new ItemId(tr));
+								if (item != null) {
+									if (item is Appointment) {
+										(item as Appointment).Delete(mode, SendCancellationsMode.SendToNone);
+									} else {
+										item.Delete(mode);
+									}
+									d++;
+								} else {
+									Console.WriteLine("Already deleted");
+									log.Debug("Already deleted");
+								}
+							}
+							catch (Exception ex) {
+								log.Debug("Err: " + ex.Message);
+								Console.WriteLine("Err: " + ex.Message);
+							}
+						}
+					}
+					log.Debug(d + " : of " + (i - 1) + " items deleted from Exchange");
+					Console.WriteLine(d + " : of " + (i - 1) + " items deleted from Exchange");
+				} else {
+					// Nothing to delete?. Delete all items in cloud folder...
+					var folder = Folder.Bind((adapter as ExchangeAdapter).Connector.Service, (adapter as ExchangeAdapter).Connector.RootFolder);
+					var view = new ItemView(Int16.MaxValue);
+					view.PropertySet = BasePropertySet.IdOnly;
+					foreach (var eItem in folder.FindItems(view)) {
+						if (eItem is Appointment) {
+							(eItem as Appointment).Delete(mode, SendCancellationsMode.SendToNone);
+						} else {
+							eItem.Delete(mode);
+						}
+					}
+				}
+			}
+		}
+		public static void DeleteExchangeFolders(SynchAdapter adapter) {
+			var folder = Folder.Bind((adapter as ExchangeAdapter).Connector.Service, (adapter as ExchangeAdapter).Connector.RootFolder);
+			var view = new FolderView(Int16.MaxValue);
+			view.PropertySet = BasePropertySet.IdOnly;
+			foreach (var subfolder in folder.FindFolders(view)) {
+				// Subfolders are always hard-deleted, whatever the delete mode elsewhere.
+				subfolder.Delete(DeleteMode.HardDelete);
+			}
+		}
     }
 }

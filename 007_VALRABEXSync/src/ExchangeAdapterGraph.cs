@@ -9,17 +9,13 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-using Aga.Controls;
 using Aga.Controls.Tree;
 
-using VALRABEX;
 using VALRABEX.Common.Sync;
 using VALRABEX.Common.Model;
-using VALRABEX.Common.Processors;
 using VALRABEX.Common;
 
 using VALRABEX.Sync;
-using VALRABEX.Sync.Scripting;
 
 using log4net;
 using System.Reflection;

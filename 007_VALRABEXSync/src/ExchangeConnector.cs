@@ -9,7 +9,6 @@ using System.Net;
 using System.Net.Security;
 
 
-using Microsoft.Exchange.WebServices;
 using Microsoft.Exchange.WebServices.Autodiscover;
 using Microsoft.Exchange.WebServices.Data;
 using log4net;

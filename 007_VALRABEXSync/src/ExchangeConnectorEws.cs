@@ -138,7 +138,8 @@ namespace VALRABEX.Sync
 
                 response = ascli.GetUserSettings(userName,
                     UserSettingName.UserDisplayName,
-                    UserSettingName.ExternalEwsUrl);
+                    UserSettingName.ExternalEwsUrl,
+                    UserSettingName.CasVersion);
 
                 // It could be error message in this response. This does not mean that autodiscover has really failed.
                 if (response.ErrorCode != 0)
@@ -184,6 +185,12 @@ namespace VALRABEX.Sync
         public string Password { get; set; }
         public string Domain { get; set; }
         public string TenantId { get; set; }
+
+        /// <summary>
+        /// The Graph connection data of this mailbox, where it is reached through Graph.
+        /// </summary>
+        public ExchangeConnectorGraph GraphConnector { get; set; }
+
         public bool RBACForApps { get; set; }
         public string User { get; set; }
         public string Email { get; set; }

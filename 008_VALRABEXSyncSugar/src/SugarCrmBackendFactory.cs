@@ -14,8 +14,6 @@ using VALRABEX.Common.License;
 using VALRABEX.Common.Model;
 using VALRABEX.Common.Sync;
 using VALRABEX.Sync;
-using VALRABEX.Sync.Crm.SugarSvc;
-using VALRABEX.Sync.Exchange.ExchangeSvc;
 using VALRABEX.Sync.Processor;
 using VALRABEX.Sync.Settings;
 using VALRABEX.Sync.Sugar;

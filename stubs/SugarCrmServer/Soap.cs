@@ -111,9 +111,9 @@ namespace SugarCrmServer
                 if (error != null)
                 {
                     w.WriteStartElement("SOAP-ENV", "Fault", EnvNs);
-                    Write(w, "faultcode", "SOAP-ENV:Server");
+                    Write(w, "faultcode", error.Number);
                     Write(w, "faultstring", error.Title);
-                    Write(w, "detail", error.Number + ": " + error.Message);
+                    Write(w, "detail", error.Message);
                     w.WriteEndElement();
                 }
                 else

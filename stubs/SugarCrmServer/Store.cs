@@ -58,10 +58,15 @@ namespace SugarCrmServer
         public User LoginUser, User;
     }
 
+    /// <summary>A stored relationship pair, one entry of relationships.json.</summary>
     public class Relation
     {
-        public string Module1, Id1, Module2, Id2, DateModified;
-        public int Deleted;
+        [JsonProperty("module1")] public string Module1;
+        [JsonProperty("id1")] public string Id1;
+        [JsonProperty("module2")] public string Module2;
+        [JsonProperty("id2")] public string Id2;
+        [JsonProperty("date_modified")] public string DateModified;
+        [JsonProperty("deleted")] public int Deleted;
     }
 
     public class Related
@@ -159,7 +164,7 @@ namespace SugarCrmServer
         {
             if (!File.Exists(file))
             {
-                Console.WriteLine("no users file " + file + ": no user can log in");
+                Console.Error.WriteLine("no users file " + file + ": no user can log in");
                 return;
             }
             var users = Module("Users");

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using ServiceStack.MiniProfiler;
 using ServiceStack.ServiceHost;
 using ServiceStack.WebHost.Endpoints;
 using VALRABEX.Common.Locale;

@@ -8,7 +8,6 @@ using VALRABEX.Sync;
 using VALRABEX.Sync.Settings;
 using VALRABEX.Sync.Processor;
 using VALRABEX.Common.Locale;
-using VALRABEX.Common.SQL;
 
 namespace VALRABEX.Sync.Journal
 {

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using log4net;
-using VALRABEX.Common.Diagnostics;
-using VALRABEX.Common.ExceptionHandling;
 using VALRABEX.Sync.Settings;
-using VALRABEX.Common.ExceptionHandling.Threading;
 using Microsoft.Exchange.WebServices.Data;
-using VALRABEX.Common.HTTP;
 using VALRABEX.Sync.ClientServer;
 using System.Collections;
 

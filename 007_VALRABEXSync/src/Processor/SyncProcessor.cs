@@ -9,7 +9,6 @@ using VALRABEX.Common;
 using VALRABEX.Common.Locale;
 using VALRABEX.Common.Model;
 using VALRABEX.Common.Sync;
-using VALRABEX.Common.Utils;
 using VALRABEX.Sync.ClientServer;
 using VALRABEX.Sync.Journal;
 using VALRABEX.Sync.Settings;

@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using log4net;
-using VALRABEX.Common.Diagnostics;
-using VALRABEX.Common.ExceptionHandling;
-using VALRABEX.Common.ExceptionHandling.Threading;
 using Microsoft.Exchange.WebServices.Data;
 using VALRABEX.Sync;
 using VALRABEX.Sync.ClientServer;
-using Sync.Notification;
 
 namespace VALRABEX.Sync.Processor
 {
@@ -60,7 +56,7 @@ namespace VALRABEX.Sync.Processor
                                 log.Debug("error: failed to subscribe Exchange events: " + this.User.ExchangeUserId + "/" + subscribeEx.Message);
                             }
 
-                            Client.NService.RegisterEvent(ServiceBDS.NotificationType.ExchangeConnectionFailed, this.User.ExchangeUserId + "/" + subscribeEx.Message);
+                            Client.NService.RegisterEvent(NotificationType.ExchangeConnectionFailed, this.User.ExchangeUserId + "/" + subscribeEx.Message);
                         }
                     }
                 }
@@ -72,7 +68,7 @@ namespace VALRABEX.Sync.Processor
                     log.Debug("error: failed to start folder monitoring: " + this.User.ExchangeUserId + "/" + ex.Message);
                 }
 
-                Client.NService.RegisterEvent(ServiceBDS.NotificationType.ExchangeConnectionFailed, this.User.ExchangeUserId + "/" + ex.Message);
+                Client.NService.RegisterEvent(NotificationType.ExchangeConnectionFailed, this.User.ExchangeUserId + "/" + ex.Message);
 
                 // Reconnecting here lets the next CheckPulls try starting again; the shared
                 // options are marked modified only when that reconnect works.
@@ -124,7 +120,7 @@ namespace VALRABEX.Sync.Processor
 
                     // Only folders that send to the CRM are watched for Exchange events; the other
                     // direction depends only on the schedule.
-                    if (syncItem.SyncDirection == VALRABEX.Sync.Settings.ESyncDirection.ExchangeToSugar) {
+                    if (syncItem.SyncDirection == VALRABEX.Sync.Settings.ExchangeSyncDirection.E2S) {
                         RegisterFolderMonitor(syncItem, syncItem.ResolvedFolder.Id.UniqueId);
                     }
                 }

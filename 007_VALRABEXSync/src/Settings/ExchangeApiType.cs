@@ -1,6 +1,4 @@
 using System.Xml.Serialization;
-using VALRABEX.Sync.Serialization;
-using VALRABEX.Common.Utility;
 
 namespace VALRABEX.Sync.Settings
 {

@@ -10,7 +10,6 @@ using log4net;
 using VALRABEX.Common.Locale;
 using VALRABEX.Common;
 using VALRABEX.Common.License;
-using VALRABEX.Common.Settings;
 
 namespace VALRABEX.Sync.Settings
 {

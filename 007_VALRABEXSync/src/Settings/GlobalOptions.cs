@@ -14,7 +14,6 @@ using log4net;
 using VALRABEX.Common;
 using VALRABEX.Common.License;
 using VALRABEX.Common.Locale;
-using VALRABEX.Common.Net;
 
 using VALRABEX.Sync.Settings.CategoryList;
 

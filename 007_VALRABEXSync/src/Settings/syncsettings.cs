@@ -10,9 +10,7 @@ using System.Text.RegularExpressions;
 using VALRABEX.Common;
 using VALRABEX.Common.Locale;
 using System.Windows.Forms;
-using VALRABEX.Common.Outlook;
 using System.Web;
-using VALRABEX.Common.Outlook.Exchg;
 using log4net;
 using System.Reflection;
 

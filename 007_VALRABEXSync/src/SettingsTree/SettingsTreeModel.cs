@@ -3,12 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Aga.Controls.Tree;
-using VALRABEX.Common.Controls;
 using VALRABEX.Common;
-using VALRABEX.Common.Helpers;
-using VALRABEX.Common.SugarData;
 using VALRABEX.Sync.Settings;
-using VALRABEX.Common.SugarData.ConcreteRest;
 
 namespace VALRABEX.Sync.SettingsTree
 {

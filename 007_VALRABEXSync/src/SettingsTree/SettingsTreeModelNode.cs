@@ -1,10 +1,8 @@
 using System.Linq;
 using Aga.Controls.Tree;
-using VALRABEX.Common.Helpers;
 using VALRABEX.Common;
 using VALRABEX.Sync.Settings;
 using VALRABEX.Sync.SettingsTree;
-using VALRABEX.Common.Controls;
 
 namespace VALRABEX.Sync.SettingsTree
 {

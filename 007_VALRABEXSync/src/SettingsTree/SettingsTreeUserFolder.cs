@@ -5,9 +5,7 @@ using VALRABEX.Sync.Settings;
 using Microsoft.Exchange.WebServices.Data;
 using System.Windows.Forms;
 using System.ComponentModel;
-using VALRABEX.Common.Helpers;
 using VALRABEX.Common;
-using VALRABEX.Common.Controls;
 using log4net;
 using System.Reflection;
 

@@ -94,7 +94,7 @@ namespace Microsoft.Exchange.WebServices.Data
 
     public sealed class ItemAttachment<TItem> : ItemAttachment where TItem : Item
     {
-        internal ItemAttachment(Item owner, TItem item) : base(owner) { Item = item; }
+        internal ItemAttachment(Item owner, TItem item) : base(owner) { base.Item = item; }
 
         public new TItem Item { get { return (TItem)base.Item; } }
     }

@@ -125,8 +125,15 @@ namespace Microsoft.Exchange.WebServices.Data
     }
 
     /// <summary>Keyed entries of a contact; a null or empty value removes the entry, as the server does.</summary>
-    public abstract class DictionaryProperty<TKey, TEntry>
+    internal interface IDictionaryProperty
     {
+        int EntryCount { get; }
+    }
+
+    public abstract class DictionaryProperty<TKey, TEntry> : IDictionaryProperty
+    {
+        int IDictionaryProperty.EntryCount { get { return Entries.Count; } }
+
         internal readonly SortedDictionary<TKey, TEntry> Entries = new SortedDictionary<TKey, TEntry>();
 
         public bool Contains(TKey key) { return Entries.ContainsKey(key); }

@@ -143,7 +143,7 @@ namespace Microsoft.Exchange.WebServices.Data
         }
 
         /// <summary>Opens the store named by Url, checks the credentials and returns the mailbox the calls act on.</summary>
-        internal Mailbox Mailbox(string operation)
+        internal StoreMailbox Mailbox(string operation)
         {
             Trace(TraceFlags.EwsRequest, operation + " (" + Url + ")");
             var store = Store.Open(Url);
@@ -192,6 +192,7 @@ namespace Microsoft.Exchange.WebServices.Data
             var box = Mailbox("FindItems " + parentFolderId + " " + searchFilter);
             string folderId = Folder.Resolve(box, parentFolderId);
             var items = box.ItemsIn(folderId).Select(x => Item.FromXml(this, x))
+                .Where(i => !(i is Appointment) || ((Appointment)i).AppointmentType != AppointmentType.Exception)
                 .Where(i => searchFilter == null || searchFilter.Matches(i));
             return view.Page(items);
         }

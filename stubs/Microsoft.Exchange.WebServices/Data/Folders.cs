@@ -19,12 +19,23 @@ namespace Microsoft.Exchange.WebServices.Data
         public string FolderClass { get { return Get<string>(FolderSchema.FolderClass); } set { Set(FolderSchema.FolderClass, value); } }
         public int TotalCount { get { return Get<int>(FolderSchema.TotalCount); } }
         public int ChildFolderCount { get { return Get<int>(FolderSchema.ChildFolderCount); } }
-        public int UnreadCount { get { return Get<int>(FolderSchema.UnreadCount); } }
+        public int UnreadCount
+        {
+            get
+            {
+                if (GetRaw(FolderSchema.UnreadCount) == null && !IsNew)
+                {
+                    var box = Service.Mailbox("GetFolder " + Id + " UnreadCount");
+                    Set(FolderSchema.UnreadCount, box.ItemsIn(Id.UniqueId).Count(i => i.Elements("p").Any(p => (string)p.Attribute("n") == EmailMessageSchema.IsRead.Name && p.Value == "false")));
+                }
+                return Get<int>(FolderSchema.UnreadCount);
+            }
+        }
 
         public override string ToString() { return DisplayName ?? (Id == null ? "" : Id.ToString()); }
 
         /// <summary>The store id of a folder id, well-known names looked up; ErrorFolderNotFound when there is none.</summary>
-        internal static string Resolve(Mailbox box, FolderId id)
+        internal static string Resolve(StoreMailbox box, FolderId id)
         {
             if (id == null) throw new ArgumentNullException("folderId");
             if (id.Mailbox != null && !string.Equals(id.Mailbox.Address, box.User.Smtp, StringComparison.OrdinalIgnoreCase))
@@ -35,7 +46,7 @@ namespace Microsoft.Exchange.WebServices.Data
             return id.UniqueId;
         }
 
-        internal static Folder FromXml(ExchangeService service, Mailbox box, XElement x)
+        internal static Folder FromXml(ExchangeService service, StoreMailbox box, XElement x)
         {
             string folderClass = x.Elements("p").Where(p => (string)p.Attribute("n") == FolderSchema.FolderClass.Name).Select(p => p.Value).FirstOrDefault() ?? "";
             Folder f;
@@ -47,7 +58,7 @@ namespace Microsoft.Exchange.WebServices.Data
             return f;
         }
 
-        void Read(Mailbox box, XElement x)
+        void Read(StoreMailbox box, XElement x)
         {
             Bag.Clear();
             foreach (var p in x.Elements("p"))
@@ -60,9 +71,7 @@ namespace Microsoft.Exchange.WebServices.Data
             ParentFolderId = x.Attribute("parent") == null ? null : new FolderId((string)x.Attribute("parent"));
             WellKnownFolderName = x.Attribute("wk") == null ? (WellKnownFolderName?)null
                 : (WellKnownFolderName)Enum.Parse(typeof(WellKnownFolderName), (string)x.Attribute("wk"));
-            var items = box.ItemsIn(id).ToList();
-            Set(FolderSchema.TotalCount, items.Count);
-            Set(FolderSchema.UnreadCount, items.Count(i => i.Elements("p").Any(p => (string)p.Attribute("n") == EmailMessageSchema.IsRead.Name && p.Value == "false")));
+            Set(FolderSchema.TotalCount, box.CountItems(id));
             Set(FolderSchema.ChildFolderCount, box.AllFolders().Count(f => (string)f.Attribute("parent") == id));
         }
 
@@ -92,7 +101,7 @@ namespace Microsoft.Exchange.WebServices.Data
             Read(box, box.ReadFolder(Resolve(box, Id)));
         }
 
-        static void CheckName(Mailbox box, string parentId, string ownId, string name)
+        static void CheckName(StoreMailbox box, string parentId, string ownId, string name)
         {
             if (box.AllFolders().Any(f => (string)f.Attribute("parent") == parentId && (string)f.Attribute("id") != ownId
                 && string.Equals(f.Elements("p").Where(p => (string)p.Attribute("n") == FolderSchema.DisplayName.Name).Select(p => p.Value).FirstOrDefault(), name, StringComparison.OrdinalIgnoreCase)))

@@ -23,11 +23,18 @@ namespace Microsoft.Exchange.WebServices.Data
         /// <summary>Compares a stored value with a filter value; null when they cannot be compared.</summary>
         internal static int? Compare(object stored, object wanted)
         {
+            bool binary = stored is byte[] || wanted is byte[];
             stored = Normalize(stored);
             wanted = Normalize(wanted);
             if (stored == null || wanted == null) return null;
+            if (binary) return string.CompareOrdinal(stored.ToString(), wanted.ToString());
+            if (stored is Enum && wanted is string)
+            {
+                try { wanted = Enum.Parse(stored.GetType(), (string)wanted, true); }
+                catch (ArgumentException) { return null; }
+            }
             if (stored is Enum || wanted is Enum)
-                return string.Equals(stored.ToString(), wanted.ToString(), StringComparison.OrdinalIgnoreCase) ? 0 : (int?)Comparer<long>.Default.Compare(ToLong(stored), ToLong(wanted));
+                return Convert.ToInt64(stored, CultureInfo.InvariantCulture).CompareTo(Convert.ToInt64(wanted, CultureInfo.InvariantCulture));
             if (stored is DateTime)
             {
                 DateTime w;
@@ -49,12 +56,6 @@ namespace Microsoft.Exchange.WebServices.Data
                 return Convert.ToDouble(stored, CultureInfo.InvariantCulture).CompareTo(w);
             }
             return string.Compare(stored.ToString(), Convert.ToString(wanted, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
-        }
-
-        static long ToLong(object o)
-        {
-            long l;
-            return o is Enum ? Convert.ToInt64(o, CultureInfo.InvariantCulture) : long.TryParse(o.ToString(), out l) ? l : long.MinValue;
         }
 
         static bool IsNumber(object o) { return o is int || o is long || o is double || o is short || o is float || o is decimal; }

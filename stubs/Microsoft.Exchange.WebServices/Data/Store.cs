@@ -105,17 +105,17 @@ namespace Microsoft.Exchange.WebServices.Data
             throw new ServiceRequestException("The request failed. The remote server returned an error: (401) Unauthorized.");
         }
 
-        public Mailbox Mailbox(string smtp)
+        public StoreMailbox Mailbox(string smtp)
         {
             var user = FindUser(smtp);
             if (user == null)
                 throw new ServiceResponseException(ServiceError.ErrorNonExistentMailbox, "The SMTP address has no mailbox associated with it: " + smtp);
-            var box = new Mailbox(this, user, Path.Combine(Root, "mailboxes", user.Smtp.ToLowerInvariant()));
+            var box = new StoreMailbox(this, user, Path.Combine(Root, "mailboxes", user.Smtp.ToLowerInvariant()));
             box.EnsureCreated();
             return box;
         }
 
-        internal static void EnsureTree(Mailbox box)
+        internal static void EnsureTree(StoreMailbox box)
         {
             string root = box.CreateWellKnown(WellKnownFolderName.Root, null, null, "IPF.Note");
             foreach (var wk in RootChildren)
@@ -213,9 +213,9 @@ namespace Microsoft.Exchange.WebServices.Data
     }
 
     /// <summary>One mailbox of the store: its folder tree, items and event log.</summary>
-    internal sealed class Mailbox
+    internal sealed class StoreMailbox
     {
-        internal Mailbox(Store store, StoreUser user, string dir)
+        internal StoreMailbox(Store store, StoreUser user, string dir)
         {
             Store = store;
             User = user;
@@ -240,14 +240,20 @@ namespace Microsoft.Exchange.WebServices.Data
             }
         }
 
-        /// <summary>A lock shared by all processes using the mailbox.</summary>
+        /// <summary>A lock shared by all processes using the mailbox: a lock file created exclusively, removed on release (or when left over 30 s).</summary>
         internal IDisposable Lock()
         {
             Directory.CreateDirectory(Dir);
+            string path = Path.Combine(Dir, ".lock");
             for (int i = 0; ; i++)
             {
-                try { return new FileStream(Path.Combine(Dir, ".lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None); }
-                catch (IOException) when (i < 400) { Thread.Sleep(25); }
+                try { return new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None, 1, FileOptions.DeleteOnClose); }
+                catch (IOException) when (i < 400)
+                {
+                    try { if (File.Exists(path) && DateTime.UtcNow - File.GetLastWriteTimeUtc(path) > TimeSpan.FromSeconds(30)) File.Delete(path); }
+                    catch (IOException) { }
+                    Thread.Sleep(25);
+                }
             }
         }
 
@@ -353,15 +359,22 @@ namespace Microsoft.Exchange.WebServices.Data
             if (p != null) File.Delete(p);
         }
 
+        public void DeleteItemFiles(Func<string, bool> idMatches)
+        {
+            if (!Directory.Exists(ItemsDir)) return;
+            foreach (var f in Directory.GetFiles(ItemsDir, "*.xml", SearchOption.AllDirectories))
+                if (idMatches(Path.GetFileNameWithoutExtension(f))) File.Delete(f);
+        }
+
         // ---- events
 
-        public void AddEvent(EventType type, bool isFolder, string id, string oldId, string parentId, string oldParentId)
+        public void AddEvent(EventType type, bool isFolder, string id, string oldId, string parentId, string oldParentId, DateTime? timeUtc = null)
         {
             using (Lock())
             {
                 long seq = LastSeq() + 1;
                 string line = string.Join("\t", seq.ToString(CultureInfo.InvariantCulture),
-                    DateTime.UtcNow.Ticks.ToString(CultureInfo.InvariantCulture), type.ToString(), isFolder ? "F" : "I",
+                    (timeUtc ?? DateTime.UtcNow).Ticks.ToString(CultureInfo.InvariantCulture), type.ToString(), isFolder ? "F" : "I",
                     id ?? "", oldId ?? "", parentId ?? "", oldParentId ?? "");
                 File.AppendAllText(EventsFile, line + "\n");
             }

@@ -1,0 +1,5 @@
+<html><head><style>%css%</style></head><body>
+%header%
+<div class="message"><b>Synchronization completed.</b><br>%message%</div>
+<div class="footer">%timestamp%</div>
+</body></html>

@@ -139,11 +139,13 @@ namespace VALRABEX.Sync.Journal {
             mutex = new Mutex(false, @"Global\JournalSummaryMutex_" + path.ToLower().Replace('\\', '/'), out isNew);
             if (isNew) {
                 // Only the creator sets the ACL: all users get full control so processes under
-                // other accounts can open the mutex.
-                MutexAccessRule starMutexRule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
-                MutexSecurity starMutexSecurity = new MutexSecurity();
-                starMutexSecurity.AddAccessRule(starMutexRule);
-                mutex.SetAccessControl(starMutexSecurity);
+                // other accounts can open the mutex. Mono has no mutex ACLs and refuses them.
+                try {
+                    MutexAccessRule starMutexRule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
+                    MutexSecurity starMutexSecurity = new MutexSecurity();
+                    starMutexSecurity.AddAccessRule(starMutexRule);
+                    mutex.SetAccessControl(starMutexSecurity);
+                } catch (PlatformNotSupportedException) { }
             }
         }
 

@@ -460,8 +460,9 @@ namespace VALRABEX.Sync.Journal
 			detailTextBox.Clear();
 		    ShowDefaultMessage();
 			// The log path is resolved from ESSS, which the constructor takes from the rule or the
-			// running profile.
-			string logLocation = ESSS.ResolveDataItemPath("agent.log");
+			// running profile; without either, the log beside the journal is used.
+			string logLocation = ESSS != null ? ESSS.ResolveDataItemPath("agent.log")
+				: System.IO.Path.Combine(System.IO.Path.GetDirectoryName(JournalPath), "agent.log");
 			foreach (JournalViewerRecord jvr in jl)
 			{
 				// GetLogEntries returns null at least when the record's duration is not positive.

@@ -64,11 +64,15 @@ namespace VALRABEX.Sync.Journal
       if (b)
       {
         // This rule allows any user (via Terminal Sessions or a Service Account)
-        // access to the global Mutex.
-        MutexAccessRule rule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
-        MutexSecurity security = new MutexSecurity();
-        security.AddAccessRule(rule);
-        mutex.SetAccessControl(security);
+        // access to the global Mutex. Mono has no mutex ACLs and refuses them.
+        try
+        {
+          MutexAccessRule rule = new MutexAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), MutexRights.FullControl, AccessControlType.Allow);
+          MutexSecurity security = new MutexSecurity();
+          security.AddAccessRule(rule);
+          mutex.SetAccessControl(security);
+        }
+        catch (PlatformNotSupportedException) { }
       }
     }
 

@@ -56,7 +56,7 @@ namespace VALRABEX.Sync.Processor
             {
                 if (ActualStatus == null) return Common.Locale.Loc.S("$statusNA");
                 if (ActualStatus.AgentStatus == null) return Common.Locale.Loc.S("$statusNA");
-                if (ActualStatus.AgentStatus.State == RunState.Running) return Common.Locale.Loc.S("$statusRunning");
+                if (ActualStatus.AgentStatus.State == RunningAgentState.rasRunning) return Common.Locale.Loc.S("$statusRunning");
                 return ActualStatus.AgentStatus.State.ToString();
             }
         }

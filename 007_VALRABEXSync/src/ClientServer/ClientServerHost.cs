@@ -158,10 +158,11 @@ namespace VALRABEX.Sync.ClientServer
 
             //Avoid calling the Service if it is not running
             //clientService.IsRunning doesn't seem to work properly (the process is locked by us during the call)
+            //Under mono other processes are named mono-sgen, so there the call is made and fails if the service is not running
 
             try
             {
-                if (System.Diagnostics.Process.GetProcessesByName(Loc.S("$serviceModuleName")).Length > 0)
+                if (Type.GetType("Mono.Runtime") != null || System.Diagnostics.Process.GetProcessesByName(Loc.S("$serviceModuleName")).Length > 0)
                 {
                     response = client.Send<MonitorServiceResponse>(request);
                 }

@@ -118,7 +118,8 @@ namespace VALRABEX.Sync.Sugar
 		public override bool TestConnection(object connectionSettings, out string errorMessage)
 		{
 			SugarSettingsXml sugarSettings = connectionSettings as SugarSettingsXml;
-			Cursor.Current = Cursors.WaitCursor;
+			// Under Mono the cursors need an X display; without one (console, service) none is shown.
+			try { Cursor.Current = Cursors.WaitCursor; } catch (TypeInitializationException) { }
 
 			try
 			{

@@ -7,6 +7,7 @@ using VALRABEX.Common.Model;
 using VALRABEX.Common.Sync;
 using Xunit;
 
+[Collection("Product")]
 public class CommonTests
 {
     [Fact]

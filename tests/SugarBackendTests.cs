@@ -7,6 +7,7 @@ using VALRABEX.Common;
 using VALRABEX.Common.Model;
 using Xunit;
 
+[Collection("Product")]
 public class SugarBackendTests : IClassFixture<SugarServer>
 {
     private readonly SugarServer server;

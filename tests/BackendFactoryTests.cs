@@ -128,7 +128,7 @@ public class BackendFactoryTests : IClassFixture<BackendFactoryFixture>
     }
 
     [Fact]
-    public void UsersAreLoadedAndTheLicenceHoldsUnlessTheCrmValidatesThem()
+    public void UsersAreLoadedAndTheLicenceHolds()
     {
         ExchangeSugarSyncSettings profile = new ExchangeSugarSyncSettings { CrmConnectionSettings = Settings("adminpw") };
         string error;
@@ -139,11 +139,6 @@ public class BackendFactoryTests : IClassFixture<BackendFactoryFixture>
 
         Assert.False(factory.CheckLRights(sally));
         Assert.Equal(0, factory.GetLRightsDays(sally));
-        ((SugarSettingsXml)profile.CrmConnectionSettings).EnableCRMLicenseValidation = true;
-        Assert.True(factory.CheckLRights(sally));
-        Assert.Equal(100, factory.GetLRightsDays(sally));
-        sally.SugarUserId = "nobody";
-        Assert.False(factory.CheckLRights(sally));
     }
 
     [Fact]

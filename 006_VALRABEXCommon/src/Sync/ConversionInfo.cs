@@ -59,10 +59,8 @@ namespace VALRABEX.Common.Sync {
         private static ConversionInfo Load(string file) {
             using (Stream s = File.OpenRead(file)) {
                 ConversionInfo ci = (ConversionInfo)new XmlSerializer(typeof(ConversionInfo)).Deserialize(s);
-                foreach (ConversionRules r in ci.rules) {
-                    if (String.IsNullOrEmpty(r.toModule)) r.toModule = r.forModule;
-                    if (String.IsNullOrEmpty(r.conversionAction)) r.conversionAction = "2";
-                }
+                // Init fills the default ToModule and Action, which the merge matches on.
+                foreach (ConversionRules r in ci.rules) r.Init();
                 return ci;
             }
         }

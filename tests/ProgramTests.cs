@@ -47,7 +47,7 @@ public class ProgramTests : IDisposable
         }
     }
 
-    private string Command(params string[] args)
+    internal string Command(params string[] args)
     {
         string output;
         Assert.Equal(0, Run("EACommand.exe", out output, args));

@@ -1,4 +1,6 @@
 // Replacement for System.DirectoryServices.AccountManagement.PrincipalContext, written from the product's callers.
+using System.Linq;
+
 namespace System.DirectoryServices.AccountManagement
 {
     /// <summary>
@@ -39,7 +41,8 @@ namespace System.DirectoryServices.AccountManagement
 
         /// <summary>
         /// The entry searches start from: the server's default naming context (Active Directory), or
-        /// else its first naming context (other LDAP servers), both read from the server's rootDSE.
+        /// else its first naming context (other LDAP servers), both read from the server's rootDSE (the
+        /// entry with the empty DN; these operational attributes come only when asked for by name).
         /// </summary>
         internal DirectoryEntry GetSearchRoot()
         {
@@ -48,13 +51,11 @@ namespace System.DirectoryServices.AccountManagement
                 return CreateEntry(null);
             }
             string baseDn;
-            using (DirectoryEntry rootDse = CreateEntry("LDAP://" + Name + "/rootDSE"))
+            using (DirectoryEntry server = CreateEntry("LDAP://" + Name + "/"))
+            using (DirectorySearcher rootDse = new DirectorySearcher(server, "(objectClass=*)", new[] { "defaultNamingContext", "namingContexts" }, SearchScope.Base))
             {
-                baseDn = rootDse.Properties["defaultNamingContext"].Value as string;
-                if (string.IsNullOrEmpty(baseDn) && rootDse.Properties["namingContexts"].Count > 0)
-                {
-                    baseDn = rootDse.Properties["namingContexts"][0] as string;
-                }
+                SearchResult result = rootDse.FindOne();
+                baseDn = Principal.Values(result, "defaultNamingContext").Concat(Principal.Values(result, "namingContexts")).FirstOrDefault();
             }
             return CreateEntry("LDAP://" + Name + "/" + baseDn);
         }

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Globalization;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Web.Services.Protocols;
 using System.Windows.Forms;
 using log4net;
@@ -40,7 +41,8 @@ namespace VALRABEX.B.Sugar.Soap
 		int proto = 1;				// 4 (v4_1), 2 (v2_1) or 1 (soap.php)
 		string loginUserId;
 		string impersonated;		// login the session acts as after sudo_user, null when none
-		Dictionary<string, S4.new_module_fields> meta = new Dictionary<string, S4.new_module_fields>(StringComparer.OrdinalIgnoreCase);
+		// Concurrent: FastArchive's parallel searches fill it at the same time.
+		ConcurrentDictionary<string, S4.new_module_fields> meta = new ConcurrentDictionary<string, S4.new_module_fields>(StringComparer.OrdinalIgnoreCase);
 
 		/// <summary>
 		/// Setting it also makes this the wrapper's Impl.

@@ -140,6 +140,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 if (GetRaw(ItemSchema.ItemClass) == null) ItemClass = DefaultItemClass;
                 if (GetRaw(ItemSchema.DateTimeCreated) == null) Bag[ItemSchema.DateTimeCreated] = now;
                 if (GetRaw(ItemSchema.DateTimeReceived) == null) Bag[ItemSchema.DateTimeReceived] = now;
+                if (GetRaw(ItemSchema.DateTimeSent) == null) Bag[ItemSchema.DateTimeSent] = now;
                 if (GetRaw(ItemSchema.Sensitivity) == null) Bag[ItemSchema.Sensitivity] = Sensitivity.Normal;
             }
             Bag[ItemSchema.LastModifiedTime] = now;

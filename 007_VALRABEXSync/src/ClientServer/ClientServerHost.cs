@@ -46,6 +46,9 @@ namespace VALRABEX.Sync.ClientServer
 
         public List<Notification> NotificationCache { get; set; }
 
+        /// <summary>Set by the exit command to the service itself (MonitorHostClient.StopServer).</summary>
+        public readonly System.Threading.ManualResetEvent ExitRequested = new System.Threading.ManualResetEvent(false);
+
 
         public void RegisterNotification(Notification n)
         {

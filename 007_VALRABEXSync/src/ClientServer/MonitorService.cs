@@ -18,6 +18,7 @@ namespace VALRABEX.Sync.ClientServer
                 {
                     //Kill all child agents
                     CProcessHost.UnloadAgents();
+                    MonitorHost.SharedInstance.ExitRequested.Set();
                 }
                 else
                 {

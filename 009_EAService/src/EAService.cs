@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ServiceProcess;
 using System.Threading;
 using log4net;
@@ -12,7 +13,8 @@ namespace EAService
     /// <summary>
     /// The sync service: hosts the monitor (MonitorHost) on $globalEndpointUrl, runs an agent
     /// (CProcessHost) for each active profile and sends the service's notifications. It ends on
-    /// the service manager's stop or on the monitor's exit command, unloading its agents.
+    /// the service manager's stop or on the monitor's exit command, unloading its agents. With
+    /// Master set it hosts the master server (MasterServerHost) instead.
     /// </summary>
     public class EAService : ServiceBase
     {
@@ -24,6 +26,9 @@ namespace EAService
         NotificationService nService;
         Timer notificationTimer;
 
+        /// <summary>Set by /master.</summary>
+        public bool Master { get; set; }
+
         public EAService()
         {
             ServiceName = Loc.S("$globalServiceName");
@@ -32,26 +37,59 @@ namespace EAService
         protected override void OnStart(string[] args)
         {
             StartService();
-            new Thread(() => { MonitorHost.SharedInstance.ExitRequested.WaitOne(); Stop(); }) { IsBackground = true }.Start();
+            if (!Master)
+                new Thread(() => { MonitorHost.SharedInstance.ExitRequested.WaitOne(); Stop(); }) { IsBackground = true }.Start();
         }
 
         protected override void OnStop()
         {
-            notificationTimer.Dispose();
+            if (notificationTimer != null)
+                notificationTimer.Dispose();
             CProcessHost.UnloadAgents();
             log.Debug("Service stopped: " + ServiceName);
         }
 
-        /// <summary>Runs the service in this process until the monitor's exit command.</summary>
+        /// <summary>Runs the service in this process until the monitor's exit command (the master server: until killed).</summary>
         public void RunConsole()
         {
             StartService();
+            if (Master)
+                Thread.Sleep(Timeout.Infinite);
             MonitorHost.SharedInstance.ExitRequested.WaitOne();
             OnStop();
         }
 
+        /// <summary>
+        /// A lite run (MonitorHostClient.LiteRun): one pass of each active profile by an agent
+        /// restricted by agentOptions, reported by the monitor until all agents have ended.
+        /// </summary>
+        public void RunLite(string agentOptions)
+        {
+            GlobalOptions go = GlobalOptions.SharedInstance;
+            if (!go.Lite)
+            {
+                go.Lite = true;     // read by the agents: one pass each
+                go.Save();
+            }
+            log.Debug("Lite run of " + ServiceName + " at " + MonitorHost.ServerEndpoint + ":" + agentOptions);
+            MonitorHost.Start();
+            foreach (SyncFileInfo sfi in go.ActiveSyncItems)
+                CProcessHost.LoadAgent(sfi.Id, agentOptions);
+            while (CProcessHost.m_AgentsList.Any(p => !p.HasExited) && !MonitorHost.SharedInstance.ExitRequested.WaitOne(1000))
+            {
+            }
+            CProcessHost.UnloadAgents();
+            log.Debug("Lite run ended: " + ServiceName);
+        }
+
         void StartService()
         {
+            if (Master)
+            {
+                log.Debug("Starting master server at " + MasterServerHost.ServerEndpoint);
+                MasterServerHost.Start();
+                return;
+            }
             log.Debug("Starting service " + ServiceName + " at " + MonitorHost.ServerEndpoint);
             MonitorHost.Start();
             foreach (SyncFileInfo sfi in GlobalOptions.SharedInstance.ActiveSyncItems)

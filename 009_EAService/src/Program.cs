@@ -25,12 +25,24 @@ namespace EAService
 
             bool install = false;
             bool uninstall = false;
+            bool master = false;
+            string liteOptions = null;      // the agent switches of a lite run
             foreach (string arg in args)
             {
                 string command = arg;
+                string value = "";
                 int idx = arg.IndexOf(":");
                 if (idx > 0)
+                {
                     command = arg.Substring(0, idx);
+                    value = arg.Substring(idx + 1);
+                }
+                string agentSwitch = LiteSwitch(command.ToLower());
+                if (agentSwitch != null)
+                {
+                    liteOptions += " \"" + agentSwitch + (agentSwitch == "/office365" ? "" : ":" + value) + "\"";
+                    continue;
+                }
 
                 switch (command.ToLower())
                 {
@@ -39,6 +51,9 @@ namespace EAService
                         break;
                     case "/uninstall":
                         uninstall = true;
+                        break;
+                    case "/master":
+                        master = true;
                         break;
                     default:
                         if (!GlobalOptions.IsKnownCmdOption(command))
@@ -61,7 +76,12 @@ namespace EAService
             if (uninstall)
                 return ServiceControl("delete " + serviceName);
 
-            EAService service = new EAService();
+            EAService service = new EAService { Master = master };
+            if (liteOptions != null)
+            {
+                service.RunLite(liteOptions);
+                return 0;
+            }
             // Under Mono UserInteractive is always false; there, when the service manager started the
             // service, its host (mono-service) is the program of the command line.
             bool serviceManager = Type.GetType("Mono.Runtime") != null
@@ -72,6 +92,23 @@ namespace EAService
             else
                 service.RunConsole();
             return 0;
+        }
+
+        /// <summary>The EAAgent switch of a lite-run switch (see MonitorHostClient.LiteRun), or null.</summary>
+        static string LiteSwitch(string command)
+        {
+            switch (command)
+            {
+                case "/scenarios": return "/s";
+                case "/syncoptions": return "/override";
+                case "/syncmailuser": return "/mailuser";
+                case "/synccrmuser": return "/crmuser";
+                case "/syncrepoid": return "/repoid";
+                case "/syncmodid": return "/modid";
+                case "/syncitemid": return "/itemid";
+                case "/office365": return "/office365";
+                default: return null;
+            }
         }
 
         /// <summary>Runs the service control tool and returns its exit code.</summary>

@@ -33,6 +33,11 @@ namespace VALRABEX.Sync.ClientServer
 
         public string AgentId { get; private set; }
 
+        public bool HasExited
+        {
+            get { return process.HasExited; }
+        }
+
         /// <summary>The status the agent last reported; null until its first report.</summary>
         public Status LastStatus { get; private set; }
 
@@ -50,9 +55,10 @@ namespace VALRABEX.Sync.ClientServer
 
         /// <summary>
         /// Starts an agent for the profile id unless one is running: EAAgent.exe from this
-        /// assembly's folder, under mono when this process runs under mono.
+        /// assembly's folder, under mono when this process runs under mono. options are more
+        /// EAAgent switches, e.g. the restrictions of a lite run.
         /// </summary>
-        public static void LoadAgent(string id)
+        public static void LoadAgent(string id, string options = "")
         {
             lock (LockObject)
             {
@@ -66,7 +72,7 @@ namespace VALRABEX.Sync.ClientServer
                 string exe = Path.Combine(Path.GetDirectoryName(typeof(CProcessHost).Assembly.Location), AgentExecutable);
                 string args = Quote("/root:" + id)
                     + " " + Quote("/embed:" + MonitorHost.ServerEndpoint.TrimEnd('/') + "/agent/" + Uri.EscapeDataString(id))
-                    + " " + Quote("/serviceId:" + Loc.S("$ServiceId") + ":" + Loc.S("$EndpointPort"));
+                    + " " + Quote("/serviceId:" + Loc.S("$ServiceId") + ":" + Loc.S("$EndpointPort")) + options;
                 ProcessStartInfo psi = Type.GetType("Mono.Runtime") != null
                     ? new ProcessStartInfo("mono", Quote(exe) + " " + args)
                     : new ProcessStartInfo(exe, args);

@@ -94,6 +94,9 @@ namespace VALRABEX.Sync.ClientServer
             {
                 SyncProcessor.IterationsStep();
                 ClientStatus.Iteration = SyncProcessor.ProcessorInstance.Iteration;
+                // A lite run makes one pass, as EAAgent's /once does outside the service.
+                if (GlobalOptions.SharedInstance.Lite)
+                    break;
 
                 DateTime next = DateTime.Now.AddMilliseconds(GlobalOptions.SharedInstance.IterationInterval);
                 do

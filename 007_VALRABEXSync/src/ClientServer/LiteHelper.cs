@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using VALRABEX.Sync.ClientServer;
 using VALRABEX.Sync.Settings;
 
@@ -45,6 +46,10 @@ namespace VALRABEX.Sync
                 return false;
             }
             port = freePort;
+            // The run's monitor answers a moment after its start: wait for it (up to 30 s), so that
+            // a caller polling IsTenantRunningOnPort does not take the start for the end.
+            for (int i = 0; i < 60 && !IsTenantRunningOnPort(tenantId, int.Parse(port)); i++)
+                Thread.Sleep(500);
             log.Debug(tenantId + ": lite run " + runType + " started on port " + port + ", PID " + pid);
 
             lh.Options["Port"] = port;

@@ -278,12 +278,17 @@ namespace VALRABEX.B.Sugar
 
         public override DataItem GetItemById(string itemType, string id)
         {
-            return SugarWrapper.GetItem(GetInfoFor(itemType), id);
+            DataItem item = SugarWrapper.GetItem(GetInfoFor(itemType), id);
+            if (item != null) SetDataItemName(item);
+            return item;
         }
 
         private ArrayList GetItemsByType(string module, DateTime updatedSince)
         {
-            return SugarWrapper.GetItemsByType(module, updatedSince);
+            // Items are named as they are read, like the Exchange adapter's, for the journal.
+            ArrayList items = SugarWrapper.GetItemsByType(module, updatedSince);
+            foreach (DataItem item in items) SetDataItemName(item);
+            return items;
         }
 
         #endregion

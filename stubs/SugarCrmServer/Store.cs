@@ -280,7 +280,8 @@ namespace SugarCrmServer
             string id = values.Where(kv => Eq(kv.Key, "id")).Select(kv => kv.Value).LastOrDefault();
             var r = Find(d, id);
             string now = Now();
-            if (r == null)
+            bool created = r == null;
+            if (created)
             {
                 r = NewRecord();
                 r["id"] = string.IsNullOrEmpty(id) ? Guid.NewGuid().ToString() : id;
@@ -291,8 +292,9 @@ namespace SugarCrmServer
                 records[d.Name].Add(r);
             }
             string[] serverFields = { "id", "date_entered", "date_modified", "created_by", "modified_user_id", "assigned_user_name", "modified_by_name", "created_by_name" };
+            // A new record sent with an empty assigned user stays assigned to the session's user.
             foreach (var kv in values)
-                if (!serverFields.Contains(kv.Key.ToLowerInvariant())) r[kv.Key.ToLowerInvariant()] = kv.Value ?? "";
+                if (!serverFields.Contains(kv.Key.ToLowerInvariant()) && !(created && Eq(kv.Key, "assigned_user_id") && string.IsNullOrEmpty(kv.Value))) r[kv.Key.ToLowerInvariant()] = kv.Value ?? "";
             r["date_modified"] = now;
             r["modified_user_id"] = s.User.Id;
             // A contact saved with an account name (and no account id) is tied to the account of that name.

@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using VALRABEX.B.Sugar;
+using VALRABEX.Common.Model;
+using VALRABEX.Common.Sync;
+using VALRABEX.Sync;
+using VALRABEX.Sync.Journal;
+using VALRABEX.Sync.Processor;
+using VALRABEX.Sync.Settings;
+using Xunit;
+
+/// <summary>
+/// Sync passes of a profile shaped like the sample one (rules ContactsS2E and ContactsE2S of one
+/// user pair on the Contacts folder) on the stand-ins: a SugarCRM server of the test's own and a
+/// mailbox store. The licence manager refuses every user on this machine, so every test begins
+/// behind that check: the processor is made as SyncProcessor.IterationsInit makes it, and the
+/// user's monitor is started as the configurator's Process button starts it.
+/// </summary>
+[Collection("Product")]
+public class SyncPassTests : IClassFixture<SyncService>, IDisposable
+{
+    private readonly GlobalOptions go = GlobalOptions.SharedInstance;
+    private readonly SugarServer server = new SugarServer();
+    private readonly string profilePath = Path.Combine(GlobalOptions.SharedInstance.DataRoot, Guid.NewGuid().ToString("N"));
+    private SyncProcessor processor;
+    private SynchAdapter crm;
+    private ExchangeAdapter exchange;
+
+    public void Dispose()
+    {
+        processor.Finish();
+        server.Dispose();
+    }
+
+    /// <summary>
+    /// Saves the profile, makes its processor and starts the user's monitor (SyncProcessor.StartMonitors(user)),
+    /// with adapters of the user's own on each side to make and read the contacts.
+    /// </summary>
+    private void Start(bool fastSync, string syncDeleted = "n")
+    {
+        string store = Path.Combine(go.GetAppGlobalSettingsFolder(), "ews-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(store);
+        File.WriteAllText(Path.Combine(store, "users.txt"), "admin@example.test\tpw\nsally@example.test\tpw\tSally Smith\n");
+        ExchangeSugarSyncSettings ess = ExchangeSugarSyncSettings.CreateNew(go);
+        ess.CrmConnectionSettings = new SugarSettingsXml { URL = server.Url, Login = "admin", Password = "adminpw", EnableSyncExtension = fastSync };
+        ess.ExchangeConnectionSettings.Url = new Uri(store).AbsoluteUri;
+        ess.ExchangeConnectionSettings.User = "admin@example.test";
+        ess.ExchangeConnectionSettings.Password = "pw";
+        UserSyncSettings uss = new UserSyncSettings { ExchangeUserId = "sally@example.test", SugarUserId = "sally", ExchangeSugarSyncSettings = ess };
+        ess.UserSyncSettings.Add(uss);
+        foreach (string template in new[] { "ContactsS2E", "ContactsE2S" })
+        {
+            SyncItemSetting item = new SyncItemSetting { TemplateId = template, Name = template, ExchangeFolder = new ExchangeFolder { Path = new VALRABEX.Sync.StringList() } };
+            item.ExchangeFolder.Path.FromPath("Contacts");
+            uss.AddSyncItem(item);
+            item.SetOptionValue("SyncDeleted", syncDeleted);
+        }
+        ess.Save(profilePath);
+        Restart();
+        crm = CrmBackendFactory.Factory.CreateCrmAdapter(ess.CrmConnectionSettings, "sally", false);
+        exchange = new ExchangeAdapter((ExchangeConnector)User.ActiveConnection);
+        Assert.True(exchange.Connector.SetRootFolderByPath(User.AllSyncSettings[0].ExchangeFolder.Path));
+    }
+
+    /// <summary>The processor of the saved profile, as a new agent run makes it.</summary>
+    private void Restart()
+    {
+        if (processor != null) processor.Finish();
+        ExchangeSugarSyncSettings settings = ExchangeSugarSyncSettings.Load(profilePath);
+        processor = new SyncProcessor { TemplateInfo = ExchangeSyncTemplatesInfo.Load(settings), SyncSettings = settings };
+        CrmBackendFactory.Factory.ProcessorInit(processor);
+        Assert.True(CrmBackendFactory.Factory.InitConnector(null, settings.CrmConnectionSettings, true));
+        processor.StartMonitors(User);
+    }
+
+    private UserSyncSettings User { get { return processor.SyncSettings.UserSyncSettings[0]; } }
+
+    private SyncItemSetting Rule(string templateId)
+    {
+        return User.AllSyncSettings.Single(i => i.TemplateId == templateId);
+    }
+
+    /// <summary>One pass as the agent's SyncProcessor.IterationsStep runs it, then the journals closed.</summary>
+    private void Pass()
+    {
+        SyncProcessor.IterationsStep();
+        processor.Finish();
+    }
+
+    private string Pair(string id, string fromRule)
+    {
+        DateTime own = DateTime.MinValue, mirror = DateTime.MinValue;
+        SQLiteHistoryAdapter history = PerUserHistoryAdapter.InitHistoryAdapter(User);
+        string pair = history.FindPairTyped(id, "Contacts", Rule(fromRule).GetScope(), "Contacts", ref own, ref mirror);
+        history.Finish();
+        return pair;
+    }
+
+    private DataItem NewCrmContact(string first, string title)
+    {
+        DataItem contact = new DataItem(RepositoryInfo.Get("Sugar")["Contacts"], null, DateTime.Now);
+        contact["first_name"] = first;
+        contact["last_name"] = "Crm";
+        contact["title"] = title;
+        crm.SaveItem(contact);
+        return contact;
+    }
+
+    private DataItem NewExchangeContact(string first, string title)
+    {
+        DataItem contact = new DataItem(RepositoryInfo.Get("Exchange")["Contacts"], null, DateTime.Now);
+        contact["FirstName"] = first;
+        contact["LastName"] = "Ews";
+        contact["JobTitle"] = title;
+        exchange.SaveItem(contact);
+        return contact;
+    }
+
+    private List<StringDictionary> Journal(string name)
+    {
+        JournalFile journal = new JournalFile(processor.SyncSettings.ResolveDataItemPath(name), go);
+        journal.AttachRead();
+        List<StringDictionary> rows = new List<StringDictionary>();
+        journal.ReadNew(f => { if (f[JournalEntry.COL_ACTION] != JournalEntry.COL_ACTION) rows.Add(f); });
+        journal.CloseJournal();
+        return rows;
+    }
+
+    private static void AssertRow(List<StringDictionary> rows, string action, string direction, string fromId, string toId, string name)
+    {
+        Assert.Single(rows, r => r[JournalEntry.COL_ACTION] == action && r[JournalEntry.COL_DIRECTION] == direction
+            && r[JournalEntry.COL_FROMID] == fromId && r[JournalEntry.COL_TOID] == toId && r[JournalEntry.COL_NAME] == name);
+    }
+
+    [Fact]
+    public void PassesMoveContactsBothWaysAndCarryTheirUpdates()
+    {
+        Start(false);
+        DataItem fromCrm = NewCrmContact("Carl", "Buyer");
+        DataItem fromExchange = NewExchangeContact("Eve", "Seller");
+
+        Pass();
+
+        string copyInExchange = Pair(fromCrm.Id, "ContactsS2E");
+        Assert.Equal(new object[] { "Carl", "Crm", "Buyer" }, new[] { "FirstName", "LastName", "JobTitle" }.Select(f => exchange.GetItemById("Contacts", copyInExchange)[f]));
+        string copyInCrm = Pair(fromExchange.Id, "ContactsE2S");
+        DataItem read = crm.GetItemById("Contacts", copyInCrm);
+        Assert.Equal(new object[] { "Eve", "Ews", "Seller" }, new[] { "first_name", "last_name", "title" }.Select(f => read[f]));
+        Assert.Equal(((SugarAdapter)crm).SugarWrapper.UserId, read["assigned_user_id"]);
+        List<StringDictionary> rows = Journal("journal.txt");
+        Assert.Equal(2, rows.Count);
+        AssertRow(rows, "New", "S2E", fromCrm.Id, copyInExchange, "Crm Carl");
+        AssertRow(rows, "New", "E2S", fromExchange.Id, copyInCrm, "Eve Ews");
+
+        // The CRM keeps whole seconds: the update lands after the first pass's watermark.
+        Thread.Sleep(1100);
+        Restart();
+        fromCrm = crm.GetItemById("Contacts", fromCrm.Id);
+        fromCrm["title"] = "Chief buyer";
+        crm.SaveItem(fromCrm);
+        fromExchange = exchange.GetItemById("Contacts", fromExchange.Id);
+        fromExchange["JobTitle"] = "Chief seller";
+        exchange.SaveItem(fromExchange);
+
+        Pass();
+
+        Assert.Equal("Chief buyer", exchange.GetItemById("Contacts", copyInExchange)["JobTitle"]);
+        Assert.Equal("Chief seller", crm.GetItemById("Contacts", copyInCrm)["title"]);
+        rows = Journal("journal.txt");
+        Assert.Equal(4, rows.Count);
+        AssertRow(rows, "Sync", "S2E", fromCrm.Id, copyInExchange, "Crm Carl");
+        AssertRow(rows, "Sync", "E2S", fromExchange.Id, copyInCrm, "Eve Ews");
+        Assert.Empty(Journal("journal.errors.txt"));
+    }
+}

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using FastSync;
 using VALRABEX.B.Sugar;
 using VALRABEX.Common.Model;
 using VALRABEX.Common.Sync;
@@ -27,6 +28,8 @@ public class SyncPassTests : IClassFixture<SyncService>, IDisposable
     private readonly GlobalOptions go = GlobalOptions.SharedInstance;
     private readonly SugarServer server = new SugarServer();
     private readonly string profilePath = Path.Combine(GlobalOptions.SharedInstance.DataRoot, Guid.NewGuid().ToString("N"));
+    // Of its own per test: the Exchange connector keeps folder ids per mailbox and path for the process.
+    private readonly string mailUser = "sally" + Guid.NewGuid().ToString("N") + "@example.test";
     private SyncProcessor processor;
     private SynchAdapter crm;
     private ExchangeAdapter exchange;
@@ -45,13 +48,13 @@ public class SyncPassTests : IClassFixture<SyncService>, IDisposable
     {
         string store = Path.Combine(go.GetAppGlobalSettingsFolder(), "ews-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(store);
-        File.WriteAllText(Path.Combine(store, "users.txt"), "admin@example.test\tpw\nsally@example.test\tpw\tSally Smith\n");
+        File.WriteAllText(Path.Combine(store, "users.txt"), "admin@example.test\tpw\n" + mailUser + "\tpw\tSally Smith\n");
         ExchangeSugarSyncSettings ess = ExchangeSugarSyncSettings.CreateNew(go);
         ess.CrmConnectionSettings = new SugarSettingsXml { URL = server.Url, Login = "admin", Password = "adminpw", EnableSyncExtension = fastSync };
         ess.ExchangeConnectionSettings.Url = new Uri(store).AbsoluteUri;
         ess.ExchangeConnectionSettings.User = "admin@example.test";
         ess.ExchangeConnectionSettings.Password = "pw";
-        UserSyncSettings uss = new UserSyncSettings { ExchangeUserId = "sally@example.test", SugarUserId = "sally", ExchangeSugarSyncSettings = ess };
+        UserSyncSettings uss = new UserSyncSettings { ExchangeUserId = mailUser, SugarUserId = "sally", ExchangeSugarSyncSettings = ess };
         ess.UserSyncSettings.Add(uss);
         foreach (string template in new[] { "ContactsS2E", "ContactsE2S" })
         {
@@ -176,5 +179,68 @@ public class SyncPassTests : IClassFixture<SyncService>, IDisposable
         AssertRow(rows, "Sync", "S2E", fromCrm.Id, copyInExchange, "Crm Carl");
         AssertRow(rows, "Sync", "E2S", fromExchange.Id, copyInCrm, "Eve Ews");
         Assert.Empty(Journal("journal.errors.txt"));
+    }
+
+    [Fact]
+    public void WithFastSyncADeletedCrmContactRemovesTheCopyThePassCreated()
+    {
+        Start(true, "y");
+        Assert.IsType<SugarSyncCacheProvider>(processor.CrmCache);
+        DataItem fromCrm = NewCrmContact("Dan", "Buyer");
+        Pass();
+        string copyInExchange = Pair(fromCrm.Id, "ContactsS2E");
+        Assert.NotNull(exchange.GetItemById("Contacts", copyInExchange));
+
+        Thread.Sleep(1100);
+        Restart();
+        Assert.True(crm.DeleteItem(fromCrm));
+        Pass();
+
+        Assert.Null(exchange.GetItemById("Contacts", copyInExchange));
+        AssertRow(Journal("journal.txt"), "Delete", "S2E", fromCrm.Id, copyInExchange, "Dan Crm");
+    }
+
+    [Fact]
+    public void AnItemQueuedAsDoItemSyncQueuesItIsSyncedAndLeavesTheRuleWatermark()
+    {
+        Start(false);
+        DataItem fromExchange = NewExchangeContact("Ivy", "Seller");
+        SyncItemSetting rule = Rule("ContactsE2S");
+        rule.ResolveFolder();
+
+        processor.PendingItemQueue.Enqueue(new PendingItem { FolderId = rule.ResolvedFolder.Id.UniqueId, SyncItemSetting = rule, ItemId = fromExchange.Id, Reason = "SyncOnce" });
+        processor.ProcessPendingQueue(-1);
+
+        Assert.Equal("Ivy", crm.GetItemById("Contacts", Pair(fromExchange.Id, "ContactsE2S"))["first_name"]);
+        Assert.Equal(DateTime.MinValue, processor.History[User].GetLastUpdate(rule.GetScope() + "::ContactsE2S", DateTime.MinValue));
+    }
+
+    [Fact]
+    public void ResyncTurnsAnErrorRowIntoAnItemSyncThatStopsAtTheLicence()
+    {
+        Start(false);
+        processor.Finish();
+        string dir = Path.GetDirectoryName(processor.SyncSettings.Path), name = Path.GetFileName(dir);
+        File.WriteAllLines(Path.Combine(dir, "journal.errors.txt"), new[] { "scope\taction\ttimestamp\tduration\tname\tdirection\tfrommod\ttomod\tfromid\ttoid",
+            Rule("ContactsE2S").GetScope() + "\tError\t2024-05-01 10:00:00,000\t0\tEve Ews\tE2S\tContacts\tContacts\te-1\tfailed" });
+        string bin = Path.GetDirectoryName(typeof(SyncPassTests).Assembly.Location);
+        ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "EACommand.exe") + "\" /c:resync /config:" + name + " /serviceId:" + Path.GetFileName(go.GetAppGlobalSettingsFolder()))
+            { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
+        psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+        string output;
+        using (Process p = Process.Start(psi))
+        {
+            output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+        }
+
+        Assert.Contains("Resync: 1 of 1\nExchange;Contacts;" + mailUser + ";sally;e-1", output);
+        Assert.Single(Directory.GetFiles(dir, "journal.errors.*-*.txt"));
+        // EACommand logs beside the program.
+        string log = Path.Combine(bin, "command" + name + ".log");
+        string logged = File.ReadAllText(log);
+        File.Delete(log);
+        Assert.Contains("No license for user: sally", logged);
     }
 }

@@ -563,6 +563,8 @@ namespace VALRABEX.Sync.Processor {
 
 						if (ToAdapter.AdapterOptions.B ("SyncDeleted") && !string.IsNullOrEmpty(mItem.Id) && !string.IsNullOrEmpty(History.FindCreatedItem(mItem.Id, mItem.Module.name))) {
 							journalAction = JournalActions.Delete;
+							// The Delete entry names this source item.
+							this.SyncForId = leftItem.Id;
 							SyncUtils.Log ("Removing item");
 							SyncUtils.DeleteItem (SyncUtils.DstAdapter, mItem);
 						}

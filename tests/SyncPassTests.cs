@@ -216,13 +216,25 @@ public class SyncPassTests : IClassFixture<SyncService>, IDisposable
     }
 
     [Fact]
-    public void ResyncTurnsAnErrorRowIntoAnItemSyncThatStopsAtTheLicence()
+    public void AnItemThatFailsGoesToTheErrorJournalAndResyncTakesItUpToTheLicence()
     {
         Start(false);
-        processor.Finish();
+        // A rule of the profile that fails and stops the item.
+        Directory.CreateDirectory(processor.SyncSettings.ResolveDataItemPath("syncdefs"));
+        File.WriteAllText(processor.SyncSettings.ResolveDataItemPath("syncdefs/ExchangeConversionInfo.fail.xml"), "<ConversionInfo xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">"
+            + "<ConversionRules ForModule=\"Contacts\" ToModule=\"Contacts\" Description=\"Exchange2Sugar\" Action=\"ContactsE2S\"><FieldRule Name=\"title\" stopOnError=\"true\">"
+            + "<rule xsi:type=\"ExprRule\"><ScriptText>throw new Exception(\"No title\");</ScriptText></rule></FieldRule></ConversionRules></ConversionInfo>");
+        Restart();
+        DataItem fromExchange = NewExchangeContact("Eve", "Seller");
+        Pass();
+        // Once from the folder's pull event, once from the rule's regular query.
+        List<StringDictionary> errors = Journal("journal.errors.txt");
+        Assert.Equal(2, errors.Count);
+        Assert.All(errors, e => Assert.Equal(new[] { "Error", "E2S", fromExchange.Id, "Eve Ews" }, new[] { JournalEntry.COL_ACTION, JournalEntry.COL_DIRECTION, JournalEntry.COL_FROMID, JournalEntry.COL_NAME }.Select(c => e[c])));
+        Assert.StartsWith("title:Error: ", errors[0][JournalEntry.COL_TOID]);
+        Assert.Empty(Journal("journal.txt"));
+
         string dir = Path.GetDirectoryName(processor.SyncSettings.Path), name = Path.GetFileName(dir);
-        File.WriteAllLines(Path.Combine(dir, "journal.errors.txt"), new[] { "scope\taction\ttimestamp\tduration\tname\tdirection\tfrommod\ttomod\tfromid\ttoid",
-            Rule("ContactsE2S").GetScope() + "\tError\t2024-05-01 10:00:00,000\t0\tEve Ews\tE2S\tContacts\tContacts\te-1\tfailed" });
         string bin = Path.GetDirectoryName(typeof(SyncPassTests).Assembly.Location);
         ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "EACommand.exe") + "\" /c:resync /config:" + name + " /serviceId:" + Path.GetFileName(go.GetAppGlobalSettingsFolder()))
             { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = dir };
@@ -235,7 +247,7 @@ public class SyncPassTests : IClassFixture<SyncService>, IDisposable
             Assert.Equal(0, p.ExitCode);
         }
 
-        Assert.Contains("Resync: 1 of 1\nExchange;Contacts;" + mailUser + ";sally;e-1", output);
+        Assert.Contains("Resync: 2 of 2\nExchange;Contacts;" + mailUser + ";sally;" + fromExchange.Id, output);
         Assert.Single(Directory.GetFiles(dir, "journal.errors.*-*.txt"));
         // EACommand logs beside the program.
         string log = Path.Combine(bin, "command" + name + ".log");

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 /// <summary>
@@ -20,11 +18,9 @@ public class AddUsersTests : IDisposable
 
     public AddUsersTests()
     {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        server = "/adserver:127.0.0.1:" + ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        Slapd(server.Substring(server.LastIndexOf(':') + 1), folder);
+        int port = SugarServer.FreePort();
+        server = "/adserver:127.0.0.1:" + port;
+        Slapd("" + port, folder);
     }
 
     private static void Slapd(params string[] args)

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using VALRABEX.Common.Locale;
 using VALRABEX.Sync;
@@ -25,10 +23,7 @@ public class ClientServerTests : IDisposable
     [Fact]
     public void MonitorRequestReachesTheServiceAndItsAnswerComesBack()
     {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        int port = SugarServer.FreePort();
         string oldPort = Loc.S("$EndpointPort");
         Loc.SharedInstance.DefineValue("EndpointPort", "" + port);
         try

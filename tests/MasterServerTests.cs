@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using ServiceStack.ServiceClient.Web;
 using VALRABEX.Sync.ClientServer;
@@ -52,10 +50,7 @@ public class MasterServerTests : IDisposable
     [Fact]
     public void LiteRunStartsAPassThatIsReportedRunningAndEndsByItself()
     {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        string port = "" + ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        string port = "" + SugarServer.FreePort();
 
         Assert.True(MasterServerHostClient.LiteRun("lt", port, "Synchronize Contacts", "", "", "", "", "", "", false) > 0);
         Assert.True(Eventually(() => MasterServerHostClient.IsRunning("lt", port)));

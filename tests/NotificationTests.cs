@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -24,20 +23,11 @@ public class NotificationTests : IDisposable
     readonly Process smtpd;
     readonly NotificationService service;
 
-    static int FreePort()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
     public NotificationTests()
     {
         Directory.CreateDirectory(folder);
         maildir = Path.Combine(folder, "mail");
-        int port = FreePort();
+        int port = SugarServer.FreePort();
         smtpd = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c aiosmtpd.handlers.Mailbox " + maildir) { UseShellExecute = false });
         for (int i = 0; ; i++)
         {
@@ -105,7 +95,7 @@ public class NotificationTests : IDisposable
     [Fact]
     public void UnreachableServerIsReportedNotThrown()
     {
-        GlobalOptions.SharedInstance.SmtpPort = FreePort();
+        GlobalOptions.SharedInstance.SmtpPort = SugarServer.FreePort();
         Mailer mailer = new Mailer();
         mailer.SendNotification("test", null, "TestNotification.tpl");
         Assert.NotNull(mailer.ErrorMessage);

@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using VALRABEX.Common.Locale;
 using VALRABEX.Sync.ClientServer;
@@ -24,10 +22,7 @@ public class ServiceTests : IDisposable
 
     public ServiceTests()
     {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        port = SugarServer.FreePort();
         go.LS.DefineValue("EndpointPort", "" + port);
         string data = Path.Combine(home, ".valrabex", "sv", "data");
         Directory.CreateDirectory(Path.Combine(data, "Sample"));

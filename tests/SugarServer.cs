@@ -16,16 +16,23 @@ public class SugarServer : IDisposable
 
     public SugarServer()
     {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        Port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
+        Port = FreePort();
         DataFolder = Path.Combine(Path.GetTempPath(), "sugar-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataFolder);
         File.WriteAllText(Path.Combine(DataFolder, "users.txt"), "admin\tadminpw\t1\tAd\tMin\tadmin@example.test\nsally\tsallypw\t0\tSally\tSmith\tsally@example.test\n");
         string exe = Path.Combine(Path.GetDirectoryName(typeof(SugarServer).Assembly.Location), "SugarCrmServer.exe");
         process = Process.Start(new ProcessStartInfo("mono", exe + " " + Port + " " + DataFolder) { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
         process.StandardOutput.ReadLine();
+    }
+
+    /// <summary>A loopback port nothing listens on now.</summary>
+    public static int FreePort()
+    {
+        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
     }
 
     public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }

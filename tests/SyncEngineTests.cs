@@ -139,6 +139,35 @@ public class SyncEngineTests : IClassFixture<SyncService>
     }
 
     [Fact]
+    public void MakeCommonListsTheFirstScenarioAloneAndAppendsTheNextAfterAComma()
+    {
+        ExchangeSugarSyncSettings saved = NewProfile();
+        Assert.DoesNotContain("CommonSettingsId", File.ReadAllText(saved.Path));
+        ExchangeSugarSyncSettings ess = ExchangeSugarSyncSettings.Load(saved.Path, true, go);
+        string first = "Scenario" + Guid.NewGuid().ToString("N"), second = first + "B";
+        CommonSyncSettings common = new CommonSyncSettings();
+        common.SyncItemSettings.Add(NewItem("MeetingsS2E", "[Calendar]"));
+        try
+        {
+            common.Save(Path.Combine(go.TemplatesRoot, first + ".xml"));
+            common.Save(Path.Combine(go.TemplatesRoot, second + ".xml"));
+
+            ess.AddCommonSettingId(first);
+            Assert.Equal(first, ess.CommonSettingsId);
+            Assert.Equal("MeetingsS2E", Assert.Single(Assert.Single(ess.CommonSettings).SyncItemSettings).TemplateId);
+
+            ess.AddCommonSettingId(second);
+            ess.AddCommonSettingId(first);
+            Assert.Equal(first + "," + second, ess.CommonSettingsId);
+        }
+        finally
+        {
+            File.Delete(Path.Combine(go.TemplatesRoot, first + ".xml"));
+            File.Delete(Path.Combine(go.TemplatesRoot, second + ".xml"));
+        }
+    }
+
+    [Fact]
     public void TemplatesAreTheShippedOnesMergedWithTheProfileOverride()
     {
         ExchangeSugarSyncSettings ess = NewProfile();

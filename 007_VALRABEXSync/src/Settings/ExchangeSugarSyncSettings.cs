@@ -296,7 +296,7 @@ namespace VALRABEX.Sync.Settings
         public void AddCommonSettingId(string id)
         {
             string delimiter = "";
-            string[] ids = CommonSettingsId.Split(',');
+            string[] ids = (CommonSettingsId ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string existingId in ids)
             {
                 if (existingId == id)

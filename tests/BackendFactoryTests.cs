@@ -142,6 +142,29 @@ public class BackendFactoryTests : IClassFixture<BackendFactoryFixture>
     }
 
     [Fact]
+    public void SetLicenseCopiesTheFileWhereTheNextLoadReadsItAndTheUserStaysRefused()
+    {
+        GlobalOptions.Reload(new[] { "/serviceId:" + server.ServiceId });
+        GlobalOptions go = GlobalOptions.SharedInstance;
+        Directory.CreateDirectory(go.DataRoot);
+        ExchangeSugarSyncSettings profile = ExchangeSugarSyncSettings.CreateNew(go);
+        profile.CrmConnectionSettings = Settings("adminpw");
+        UserSyncSettings sally = new UserSyncSettings { ExchangeUserId = "sally@example.test", SugarUserId = "sally", ExchangeSugarSyncSettings = profile };
+        string file = Path.Combine(go.DataRoot, "picked.xml");
+        File.WriteAllText(file, "<License />");
+
+        profile.DeployLicenseFrom(file);
+
+        string site = go.ResolveDataPath(Loc.S("$siteLicenseFileName"));
+        Assert.Equal("<License />", File.ReadAllText(site));
+        go.InitLicenseManagerSlots();
+        profile.InitLicenseLocations();
+        Assert.False(VALRABEX.Common.License.GMLicenseManager.SharedInstance.LoadLicenses(false));
+        Assert.Contains(site + ": not a valid licence", VALRABEX.Common.License.GMLicenseManager.SharedInstance.LastLoadMessages);
+        Assert.False(factory.CheckLRights(sally));
+    }
+
+    [Fact]
     public void DumpOfAnEmailFetchesTheAttachmentsOfItsNotes()
     {
         InitProcessor();

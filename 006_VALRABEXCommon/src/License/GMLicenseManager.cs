@@ -1,6 +1,6 @@
 // Stand-in for the product's licence manager: the vendor's licence format and key are not in the
 // project, so it accepts no licence file. LoadLicenses reports that no valid licence was found,
-// every feature is missing and the days to expire are 0.
+// every feature is missing and the days to expire are 0. The manager made last is the shared one.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +9,7 @@ namespace VALRABEX.Common.License
 {
     public class GMLicenseManager
     {
+        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(GMLicenseManager));
         private static GMLicenseManager sharedInstance;
         private readonly List<LicenseLocation> locations = new List<LicenseLocation>();
         private string tempLicensePath;
@@ -25,6 +26,7 @@ namespace VALRABEX.Common.License
         public GMLicenseManager(string serviceId)
         {
             ServiceId = serviceId;
+            sharedInstance = this;
             LicenseSlots = new List<string>();
             LastLoadMessages = "";
         }
@@ -57,6 +59,7 @@ namespace VALRABEX.Common.License
             }
             messages.Add("No valid licence found");
             LastLoadMessages = String.Join(Environment.NewLine, messages.ToArray());
+            log.Info(LastLoadMessages);
             LicenseSlots.Clear();
             LicenseFile.LastLoaded = new LicenseFile();
             return false;

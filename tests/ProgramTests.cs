@@ -160,6 +160,19 @@ public class ProgramTests : IDisposable
     }
 
     [Fact]
+    public void ImportSavesEachItemOfTheFileIntoTheCrmAlsoWithAnEmptyDate()
+    {
+        using (SugarServer crm = new SugarServer())
+        {
+            string data = Path.Combine(profile, "SyncData.xml");
+            File.WriteAllText(data, File.ReadAllText(data).Replace("http://127.0.0.1:8280/", crm.Url).Replace("21232f297a57a5a743894a0e4a801fc3", "70e76a15da00e6301ade718cc9416f79"));
+            File.WriteAllText(Path.Combine(work, "c.json"), "{\"Items\":[{\"first_name\":\"Dan\",\"last_name\":\"Date\",\"birthdate\":\"\"}]}");
+            string id = Command("/c:import", "/config:Sample", "/m:Contacts", "/u:sally", "/file:c.json", "/ids").Trim().Split(',').Last();
+            Assert.Contains("\"id\":\"" + id + "\"", File.ReadAllText(Path.Combine(crm.DataFolder, "Contacts.json")).Replace(" ", ""));
+        }
+    }
+
+    [Fact]
     public void ResetRewindsTheLastSyncTimeOfEveryRule()
     {
         Assert.Contains("alice@example.com:alice:Contacts:/Contacts::ContactsE2S", Command("/c:reset", "/config:Sample", "/back:7"));

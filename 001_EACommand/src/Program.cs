@@ -1316,8 +1316,9 @@ namespace EACommand {
             if (!isExchange) {
                foreach (ModuleField mf in mi.fields) {
                   if (item1.ContainsKey(mf.name)) {
-                     if (mf.GetFieldType() == ModuleField.FieldType.Date ||
-                         mf.GetFieldType() == ModuleField.FieldType.DateTime) {
+                     if ((mf.GetFieldType() == ModuleField.FieldType.Date ||
+                         mf.GetFieldType() == ModuleField.FieldType.DateTime) &&
+                         !string.IsNullOrEmpty(item1[mf.name]?.ToString())) {
                         DateTime dt =
                            Convert.ToDateTime(item1[mf.name]);
                         item1[mf.name] =

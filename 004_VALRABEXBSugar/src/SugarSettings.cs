@@ -390,7 +390,7 @@ namespace VALRABEX.B.Sugar {
 			skipEmailHashSearch=true;
 			enableVisualStyles=true;
 			skipItemCount=false;
-			soapFilter="[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\u10000-\\u10FFFF]|\\&\\#x\\d\\;";
+			soapFilter="[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\uD800-\\uDFFF]|[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]|\\&\\#x\\d\\;";
 			outlookCallsCategories=ml.ml_string(123, "Phone Call");
 			synchOutlookCategories="";
 			synchSugarCategories="";

@@ -33,7 +33,7 @@ namespace VALRABEX.B.Sugar.Soap
 		/// Characters matching this pattern are stripped from every message passing through Copy,
 		/// in both directions.
 		/// </summary>
-		private static string soapFilter = "[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\u10000-\\u10FFFF]|\\&\\#x\\d\\;";
+		private static string soapFilter = "[^\\x09\\x0A\\x0D\\x20-\\uD7FF\\uE000-\\uFFFD\\uD800-\\uDFFF]|[\\uD800-\\uDBFF](?![\\uDC00-\\uDFFF])|(?<![\\uD800-\\uDBFF])[\\uDC00-\\uDFFF]|\\&\\#x\\d\\;";
 		public static bool ExpectedError = false;
 
 		public static string SoapFilter
@@ -135,7 +135,7 @@ namespace VALRABEX.B.Sugar.Soap
 		public void WriteInput( SoapMessage message )
 		{
 			Copy(oldStream, newStream);
-			lastRequest = message.ToString();
+			lastResponse = message.ToString();
 			if (DumpSoap)
 			{
 				FileStream fs = new FileStream(filename, FileMode.Append, FileAccess.Write);

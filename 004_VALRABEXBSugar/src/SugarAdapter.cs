@@ -185,7 +185,7 @@ namespace VALRABEX.B.Sugar
                     || AdapterOptions.B("SetSyncToOutlook")
                     )
                 {
-                    SugarWrapper.RelateTo("Contacts", id, "Users", SugarWrapper.ImpersonateUserId);
+                    SugarWrapper.RelateTo(moduleName, id, "Users", SugarWrapper.ImpersonateUserId);
                 }
                 //just get MODIFIED time so that we wont do it again
                 DateTime mod_dt = DTUtils.parseSugarDateTime((SugarWrapper.GetItem(moduleName, id, new String[] { "date_modified" }))["date_modified"].ToString());

@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace VALRABEX.B.Sugar.Soap{
     /// <summary>
@@ -141,11 +142,11 @@ namespace VALRABEX.B.Sugar.Soap{
                         fi.SetValue(target,jf + "");
                     }else if(fi.FieldType == typeof(Int32)){
                         Int32 n = 0;
-                        // This reads json[fi.Name] and not jf, so it throws when json is an array
-                        // or when jf came from the single-array fallback. With a numeric string
+                        // This reads jf, so it also works when json is an array or when jf came
+                        // from the single-array fallback. With a numeric string
                         // such as "42", TryParse sets 42; if parsing fails it sets 0.
-                        if(json[fi.Name].Type == JTokenType.Integer){
-                            n = json[fi.Name].Value<Int32>();
+                        if(jf.Type == JTokenType.Integer){
+                            n = jf.Value<Int32>();
                         }else{
                             Int32.TryParse(jf + "",out n);
                         }
@@ -153,17 +154,17 @@ namespace VALRABEX.B.Sugar.Soap{
                     }else if(fi.FieldType == typeof(Double)){
                         Double n = 0;
                         // JSON integers are not Float tokens, so 3 goes through TryParse and gives
-                        // 3.0. The parse uses the current culture.
-                        if(json[fi.Name].Type == JTokenType.Float){
-                            n = json[fi.Name].Value<Double>();
+                        // 3.0. The parse uses the invariant culture.
+                        if(jf.Type == JTokenType.Float){
+                            n = jf.Value<Double>();
                         }else{
-                            Double.TryParse(jf + "",out n);
+                            Double.TryParse(jf + "",NumberStyles.Float | NumberStyles.AllowThousands,CultureInfo.InvariantCulture,out n);
                         }
                         fi.SetValue(target,n);
                     }else if(fi.FieldType == typeof(Boolean)){
                         Boolean b = false;
-                        if(json[fi.Name].Type == JTokenType.Boolean){
-                            b = json[fi.Name].Value<Boolean>();
+                        if(jf.Type == JTokenType.Boolean){
+                            b = jf.Value<Boolean>();
                         }else{
                             // Any non-boolean token whose text starts with "t" or "T" (for example
                             // "true" or "TRUE") is true; everything else, including "1", is false.
@@ -179,9 +180,10 @@ namespace VALRABEX.B.Sugar.Soap{
                         if(null != cx){
                             object o = cx.Invoke(noparam);
                             fi.SetValue(target, o);
-                            // A non-object token becomes null after the cast, and json[...] in the
-                            // recursion then throws.
-                            init_object_from_json_impl(o,json[fi.Name] as JObject,pfx+fi.Name+".");
+                            // A non-object token leaves the new sub-object at its defaults.
+                            JObject jo = jf as JObject;
+                            if(null != jo)
+                                init_object_from_json_impl(o,jo,pfx+fi.Name+".");
                         }
                     }
                 }

@@ -135,10 +135,10 @@ namespace VALRABEX.B.Sugar.Soap{
                         fi.SetValue(target,jf + "",new object[]{});
                     }else if(fi.PropertyType == typeof(Int32)){
                         Int32 n = 0;
-                        // This reads json[fi.Name] and not jf, so it throws when json is an array
-                        // or when jf came from the single-array fallback. A failed parse stores 0.
-                        if(json[fi.Name].Type == JTokenType.Integer){
-                            n = json[fi.Name].Value<Int32>();
+                        // This reads jf, so it also works when json is an array or when jf came
+                        // from the single-array fallback. A failed parse stores 0.
+                        if(jf.Type == JTokenType.Integer){
+                            n = jf.Value<Int32>();
                         }else{
                             Int32.TryParse(jf + "",out n);
                         }
@@ -146,17 +146,17 @@ namespace VALRABEX.B.Sugar.Soap{
                     }else if(fi.PropertyType == typeof(Double)){
                         Double n = 0;
                         // An integer token such as 3 goes through TryParse and gives 3.0, parsed
-                        // with the current culture.
-                        if(json[fi.Name].Type == JTokenType.Float){
-                            n = json[fi.Name].Value<Double>();
+                        // with the invariant culture.
+                        if(jf.Type == JTokenType.Float){
+                            n = jf.Value<Double>();
                         }else{
-                            Double.TryParse(jf + "",out n);
+                            Double.TryParse(jf + "",System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,System.Globalization.CultureInfo.InvariantCulture,out n);
                         }
                         fi.SetValue(target,n,new object[]{});
                     }else if(fi.PropertyType == typeof(Boolean)){
                         Boolean b = false;
-                        if(json[fi.Name].Type == JTokenType.Boolean){
-                            b = json[fi.Name].Value<Boolean>();
+                        if(jf.Type == JTokenType.Boolean){
+                            b = jf.Value<Boolean>();
                         }else{
                             // Text starting with "t" in any case is true; "1", "yes" and
                             // everything else are false.
@@ -174,9 +174,11 @@ namespace VALRABEX.B.Sugar.Soap{
                             
                             object o = cx.Invoke(noparam);
                             fi.SetValue(target, o,new object[]{});
-                            // A non-object token becomes null after the cast, and indexing it in
-                            // the recursion throws.
-                            init_object_from_json_impl(o,json[fi.Name] as JObject,pfx+fi.Name+".");
+                            // A non-object token becomes null after the cast and leaves the
+                            // sub-object at its defaults.
+                            JObject subObject = jf as JObject;
+                            if(null != subObject)
+                                init_object_from_json_impl(o,subObject,pfx+fi.Name+".");
                         }
                     }
                 }

@@ -129,7 +129,8 @@ namespace VALRABEX.B.Sugar.Soap
         {
             string resultString = InvokeRestString(method, rest_data);
             int intOut = -1;
-            Int32.TryParse(resultString, out intOut);
+            if (!Int32.TryParse(resultString, out intOut))
+                intOut = -1;
             return intOut;
         }
 

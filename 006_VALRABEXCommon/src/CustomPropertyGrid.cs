@@ -47,7 +47,7 @@ namespace VALRABEX.Common {
 					AddExpandedItems(vRoot, vItems);
 
 				//Select the next or prior property
-				if (vStart != null) {
+				if (vStart != null && vItems.Count > 0) {
 					//Navigate through all items to get the current index
 					int vSelectedIndex = vItems.IndexOf(vStart); 
 

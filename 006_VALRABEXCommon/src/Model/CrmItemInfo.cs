@@ -153,12 +153,11 @@ namespace VALRABEX.Common.Model
         }
 
         /// <summary>
-        /// The hash is reference-based while Equals compares ids, so two equal items can hash
-        /// differently. Dictionary and HashSet lookups by id will not find them.
+        /// The hash is based on the id, matching Equals, so equal items hash the same.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return id == null ? 0 : id.GetHashCode();
         }
 
         private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);

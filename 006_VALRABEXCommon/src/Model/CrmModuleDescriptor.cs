@@ -415,9 +415,8 @@ namespace VALRABEX.Common.Model
             }
     
 
-            // OpenWrite does not truncate the file, so a shorter new output would leave old bytes
-            // at its end.
-            Stream stm = File.OpenWrite( Path.Combine( ResMgr.LocalResourceRoot, "vardefs\\" + name + ".xml" ) ); 
+            // Create truncates any existing file, so no old bytes remain at its end.
+            Stream stm = File.Create( Path.Combine( ResMgr.LocalResourceRoot, "vardefs\\" + name + ".xml" ) ); 
 
             // http://msdn.microsoft.com/library/default.asp?url=/library/en-us/cpref/html/frlrfSystemXmlSerializationXmlSerializer.asp
             XmlSerializer serializer = new XmlSerializer( typeof( CrmModuleDescriptor ) );
@@ -435,9 +434,10 @@ namespace VALRABEX.Common.Model
             CrmModuleDescriptor md = (CrmModuleDescriptor)moduleDescriptors[name];
             if( md == null )
             {
+                Stream stm = null;
                 try
                 {
-                    Stream stm = ResMgr.OpenResourceStream( tc, "vardefs\\" + name + ".xml" );
+                    stm = ResMgr.OpenResourceStream( tc, "vardefs\\" + name + ".xml" );
 
                     XmlRootAttribute xRoot = new XmlRootAttribute( "SugarModuleDescriptor" );
                     XmlAttributes xAttrs = new XmlAttributes();
@@ -448,15 +448,16 @@ namespace VALRABEX.Common.Model
                     XmlSerializer serializer = new XmlSerializer( typeof( CrmModuleDescriptor ), xaors );
                     md = serializer.Deserialize( stm ) as CrmModuleDescriptor;
                     stm.Close(); 
-                    // The descriptor is cached before Init, so if Init throws, the entry stays in
-                    // the cache without fields.
-                    moduleDescriptors[name] = md;
+                    // The descriptor is cached only after Init succeeds.
                     md.Init( tc );
+                    moduleDescriptors[name] = md;
                 }
                 catch( Exception )
                 {
+                    if( stm != null ) stm.Close();
                     md = new CrmModuleDescriptor( tc, name );
                     md.Init( tc );
+                    moduleDescriptors[name] = md;
                     md.Dump(); // works at least for contact
                 }
             }

@@ -131,10 +131,10 @@ namespace VALRABEX.Common.Model
             RepositoryInfo repInfo = null;
             try
             {
-              // The stream is never closed here, so the file stays open until it is collected.
-              Stream resource = File.OpenRead(fullPath);
+              // The stream is closed as soon as the file has been read.
               XmlSerializer serializer = new XmlSerializer(typeof(RepositoryInfo));
-              repInfo = (RepositoryInfo)serializer.Deserialize(resource);
+              using (Stream resource = File.OpenRead(fullPath))
+                  repInfo = (RepositoryInfo)serializer.Deserialize(resource);
               // The hierarchy is built before overrides are merged, so modules added by an
               // override get no owner links.
               repInfo.InitHierarchy();
@@ -286,9 +286,8 @@ namespace VALRABEX.Common.Model
             try
             {
                 XmlSerializer serial = new XmlSerializer(typeof(RepositoryInfo));
-                // OpenWrite does not truncate, so a shorter output leaves stale bytes from an
-                // earlier, longer file.
-                Stream f = File.OpenWrite("modRep.xml");
+                // Create truncates an earlier, longer file, so no stale bytes remain.
+                Stream f = File.Create("modRep.xml");
                 serial.Serialize(f, rinfo);
                 f.Close();
             }

@@ -47,8 +47,7 @@ namespace VALRABEX.Common.Model
 
         /// <summary>
         /// Writes the attachment to a fresh temp file, reads it back and derives the MIME type from
-        /// that file. The temp name comes from GetTempFileName, so the content type depends on that
-        /// name and not on FileName.
+        /// the attachment's FileName.
         /// </summary>
         public virtual byte[] ToByteArray(out string contentType)
         {
@@ -57,7 +56,7 @@ namespace VALRABEX.Common.Model
 
             byte[] data = System.IO.File.ReadAllBytes(fileName);
 
-            contentType = VALRABEX.Common.MimeHelper.GetMimeType(fileName);           
+            contentType = VALRABEX.Common.MimeHelper.GetMimeType(string.IsNullOrEmpty(FileName) ? fileName : FileName);           
 
             // The temp file is removed only on the normal path; if SaveAsFile or the read throws,
             // the file stays behind.

@@ -151,9 +151,9 @@ namespace VALRABEX.Common.Model.PropertyGrid
             else if(_field.FieldType==CrmFieldTypeEnum.CFTFloat)
             {
                 double d=(double)value;
-                // The "#.##" format keeps at most two decimals, so 3.456 is stored as "3.46", and
-                // zero becomes an empty string.
-                _CrmItem[_field.Name]=d.ToString("#.##");
+                // The round-trip format with the invariant culture keeps every decimal and a dot
+                // separator, and zero is stored as "0".
+                _CrmItem[_field.Name]=d.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
             }
             else if(_field.FieldType==CrmFieldTypeEnum.CFTInt)
             {

@@ -183,7 +183,7 @@ namespace VALRABEX.Common.Model {
 				}
 			catch(Exception ex){
 				log.Error("Error checking start time:",ex);
-				return DateTime.MaxValue;
+				return DateTime.MaxValue.AddDays(-10);
 			}
 		}
 		

@@ -91,7 +91,12 @@ namespace VALRABEX.Common {
 
               MemoryStream ms = new MemoryStream();
 
-              CopyStream(stream, ms);
+              try {
+                CopyStream(stream, ms);
+              }
+              finally {
+                stream.Close();
+              }
 
               ms.Seek(0, SeekOrigin.Begin);
 

@@ -232,10 +232,14 @@ namespace VALRABEX.Sync
             else if (obj is Microsoft.Exchange.WebServices.Data.AttachmentCollection)
             {
                 rv = "";
-                // Each cast assumes every attachment is a FileAttachment; an item attachment in
-                // the collection throws an InvalidCastException.
-                foreach (Microsoft.Exchange.WebServices.Data.FileAttachment att in obj as Microsoft.Exchange.WebServices.Data.AttachmentCollection)
+                // Only file attachments are written out; item attachments are skipped.
+                foreach (Microsoft.Exchange.WebServices.Data.Attachment anyAtt in obj as Microsoft.Exchange.WebServices.Data.AttachmentCollection)
                 {
+                    Microsoft.Exchange.WebServices.Data.FileAttachment att = anyAtt as Microsoft.Exchange.WebServices.Data.FileAttachment;
+                    if (att == null)
+                    {
+                        continue;
+                    }
                     att.Load();
                     string dumpDir = Path.GetDirectoryName(ioFileName);
                     // Builds the dump folder as a full path ending in a separator, falling back to
@@ -324,8 +328,7 @@ namespace VALRABEX.Sync
             return null;
         }
         /// <summary>
-        /// Unlike CreateExchangeAdapter, no proxy settings are copied here, and exceptions from
-        /// Connect propagate to the caller.
+        /// Unlike CreateExchangeAdapter, exceptions from Connect propagate to the caller.
         /// </summary>
         public virtual bool TestExchangeConnection(ExchangeSugarSyncSettings ExchangeSugarSyncSettings, out string lastError)
         {
@@ -336,6 +339,11 @@ namespace VALRABEX.Sync
             mExchangeConnector.Domain = ExchangeSugarSyncSettings.ExchangeConnectionSettings.Domain;
             mExchangeConnector.User = ExchangeSugarSyncSettings.ExchangeConnectionSettings.User;
             mExchangeConnector.Password = ExchangeSugarSyncSettings.ExchangeConnectionSettings.Password;
+            mExchangeConnector.HttpProxy = ExchangeSugarSyncSettings.ExchangeConnectionSettings.HttpProxy;
+            mExchangeConnector.HttpProxyUser = ExchangeSugarSyncSettings.ExchangeConnectionSettings.HttpProxyUser;
+            mExchangeConnector.HttpProxyPassword = ExchangeSugarSyncSettings.ExchangeConnectionSettings.HttpProxyPassword;
+            mExchangeConnector.HttpProxyServer = ExchangeSugarSyncSettings.ExchangeConnectionSettings.HttpProxyServer;
+            mExchangeConnector.HttpProxyPort = ExchangeSugarSyncSettings.ExchangeConnectionSettings.HttpProxyPort;
             bool rv = mExchangeConnector.Connect();
             lastError = mExchangeConnector.LastError;
             return rv;

@@ -487,9 +487,9 @@ namespace VALRABEX.Sync {
 					// Trying to make up with duplicated names in Exchange
 					bool saved = false;
 					int ix = 0;
-					// Each failed Update is taken to be a name clash, and " (n)" is appended with
-					// n counting from 1. Any exception retries, so an error that is not a clash
-					// repeats here without end.
+					// Each Update that fails because the folder exists is taken to be a name clash,
+					// and " (n)" is appended with n counting from 1. Other errors are rethrown to
+					// the outer catch.
 					while (!saved) {
 						try {
 							var DispNameAppendix = "";
@@ -500,7 +500,11 @@ namespace VALRABEX.Sync {
 							saved = true;
 							break;
 						}
-						catch (Exception) {
+						catch (Exception ex) {
+							ServiceResponseException sre = ex as ServiceResponseException;
+							if (sre == null || sre.ErrorCode != ServiceError.ErrorFolderExists) {
+								throw;
+							}
 							log.Debug("Duplicate folder: " + eItem.DisplayName);
 						}
 						ix++;
@@ -551,9 +555,9 @@ namespace VALRABEX.Sync {
 			var strCategories = AdapterOptions.S("ExchangeSelectCategory"); // This setting can't be extracted from AppSettings because it is modified at run time by command line arguments
 			if (!string.IsNullOrEmpty(strCategories)) {
 				foreach (var phrase in SplitCategories(strCategories)) {
-					// The untrimmed phrase is compared with the categories, so "a, b" matches "a"
-					// but not "b". The filter built for the server does trim.
-					if (!string.IsNullOrEmpty(phrase.Trim()) && item.Categories.Contains(phrase)) {
+					// The trimmed phrase is compared with the categories, as in the filter built
+					// for the server.
+					if (!string.IsNullOrEmpty(phrase.Trim()) && item.Categories.Contains(phrase.Trim())) {
 						res = true;
 						break;
 					}
@@ -567,7 +571,7 @@ namespace VALRABEX.Sync {
 			bool ignoreCategory = true;
 			if (!string.IsNullOrEmpty(strIgCategories)) {
 				foreach (var phrase in SplitCategories(strIgCategories)) {
-					if (!string.IsNullOrEmpty(phrase.Trim()) && item.Categories.Contains(phrase)) {
+					if (!string.IsNullOrEmpty(phrase.Trim()) && item.Categories.Contains(phrase.Trim())) {
 						ignoreCategory = false;
 						break;
 					}
@@ -926,6 +930,7 @@ namespace VALRABEX.Sync {
 					ReadItemDetails(item, eItem, readProps, strItemType);
 				} catch (Exception ex) {
 					log.Debug(ex.Message);
+					return null;
 				}
 
 				log.Debug("Exchange item found: " + eItem.Subject + ", LMT: " + GlobalOptions.MakeIsoDateTime(eItem.LastModifiedTime) + ", ID: " + eItem.Id);
@@ -1442,8 +1447,9 @@ namespace VALRABEX.Sync {
 							if (null != piec) {
 								EmailAddressCollection ec = (EmailAddressCollection)piec.GetValue(exchangeItem, null);
 								// To, Cc and Bcc strings are split on ',' and ';', and blank
-								// entries are skipped. Addresses are appended to the existing
-								// collection, not replacing it.
+								// entries are skipped. The collection is cleared first, so the
+								// string replaces the whole list.
+								ec.Clear();
 								String[] addrs = (value as String).Split(new char[] { ',', ';' });
 								foreach (String s in addrs) {
 									String addr = s.Trim();

@@ -317,5 +317,15 @@ public class SyncEngineTests : IClassFixture<SyncService>
         adapter.AdapterOptions["ExchangeSelectCategory"] = "";
         adapter.AdapterOptions["ExchangeIgnoreCategory"] = "CRM";
         Assert.Equal("Bob", names());
+
+        adapter.AdapterOptions["ExchangeIgnoreCategory"] = "";
+        adapter.AdapterOptions["ExchangeAssignCategory"] = "Other, CRM";
+        adapter.SaveItem(NewContact("Cy", ""));
+        adapter.AdapterOptions["ExchangeAssignCategory"] = "";
+        adapter.AdapterOptions["ExchangeSelectCategory"] = "x; CRM";
+        Assert.Equal("Ann,Cy", names());
+        adapter.AdapterOptions["ExchangeSelectCategory"] = "";
+        adapter.AdapterOptions["ExchangeIgnoreCategory"] = "x, CRM";
+        Assert.Equal("Bob", names());
     }
 }

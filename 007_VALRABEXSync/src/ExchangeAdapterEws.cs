@@ -334,7 +334,7 @@ namespace VALRABEX.Sync
 		{
 		    if (!item.Categories.Contains(category))
 		    {
-			item.Categories.Add(uCategory);
+			item.Categories.Add(category);
 			res = true;
 			if (VALRABEX.Sync.Settings.GlobalOptions.VerboseFieldValues)
 			    log.Debug("Assigning category: " + category);
@@ -684,8 +684,8 @@ namespace VALRABEX.Sync
             {
                 bool bFolderCreated = false;
                 int copyCount = 0;
-                // Any failure on rename tries the next suffix: "Name", then "Name (1)", then "Name
-                // (2)", and so on. The loop only ends when an update succeeds.
+                // A duplicate name on rename tries the next suffix: "Name", then "Name (1)", then "Name
+                // (2)", and so on. Other failures leave the loop through the outer catch.
                 while (!bFolderCreated)
                 {
                     try
@@ -700,7 +700,7 @@ namespace VALRABEX.Sync
                         bFolderCreated = true;
                         break;
                     }
-                    catch (System.Exception)
+                    catch (ServiceResponseException ex) when (ex.ErrorCode == ServiceError.ErrorFolderExists)
                     {
                         log.Debug("Duplicate folder: " + eItem.DisplayName);
                     }
@@ -770,7 +770,7 @@ namespace VALRABEX.Sync
         {
             foreach (string category in SplitCategories(selectCategory))
             {
-                if (!string.IsNullOrEmpty(category.Trim()) && item.Categories.Contains(category))
+                if (!string.IsNullOrEmpty(category.Trim()) && item.Categories.Contains(category.Trim()))
                 {
                     catMatch = true;
                     break;
@@ -787,7 +787,7 @@ namespace VALRABEX.Sync
         {
             foreach (string category in SplitCategories(ignoreCategory))
             {
-                if (!string.IsNullOrEmpty(category.Trim()) && item.Categories.Contains(category))
+                if (!string.IsNullOrEmpty(category.Trim()) && item.Categories.Contains(category.Trim()))
                 {
                     catIgnore = false;
                     break;
@@ -1285,8 +1285,7 @@ namespace VALRABEX.Sync
 					}
 				}
                 di = new DataItem(mi, id, exchangeItem.LastModifiedTime);
-                // A read failure here still returns the DataItem, possibly with only some fields
-                // filled.
+                // A read failure returns null, so no half-filled item is taken as valid.
                 try
                 {
                     ReadItemDetails(di, exchangeItem, readPropSet, strItemType);
@@ -1295,6 +1294,7 @@ namespace VALRABEX.Sync
                 catch (System.Exception ex)
                 {
                     log.Debug(ex.Message);
+                    return null;
                 }
                 log.Debug("Exchange item found: " + exchangeItem.Subject + ", LMT: " + VALRABEX.Sync.Settings.GlobalOptions.MakeIsoDateTime(exchangeItem.LastModifiedTime) + ", ID: " + exchangeItem.Id);
             }
@@ -1690,7 +1690,7 @@ namespace VALRABEX.Sync
 		object selVal = null;
 		if (sel.IndexOf("\"") == 0 || sel.IndexOf("'") == 0)
 		{
-		    selVal = sel.TrimEnd('"').TrimStart('\'');
+		    selVal = sel.TrimEnd('"', '\'').TrimStart('"', '\'');
 		}
 		else if (sel[0] >= '0' && sel[0] <= '9')
 		{
@@ -1994,6 +1994,7 @@ namespace VALRABEX.Sync
                     if (null != p1)
                     {
                         EmailAddressCollection col = (EmailAddressCollection)p1.GetValue(exchangeItem, null);
+                        col.Clear();
 						string camln = value as string;
 						if (camln != null)
 						{
@@ -2039,7 +2040,7 @@ namespace VALRABEX.Sync
 			    if (null != p1)
 			    {
 				AttendeeCollection col = (AttendeeCollection)p1.GetValue(exchangeItem, null);
-				// Attendees, unlike recipients, are cleared first, so the list becomes exactly the
+				// Attendees, like recipients, are cleared first, so the list becomes exactly the
 				// given addresses.
 				col.Clear();
 				String[] aj = (value as string).Split(',', ';');

@@ -946,7 +946,7 @@ namespace VALRABEX.Sync {
 			string body = GetField(item, "Body", "description");
 			if (!string.IsNullOrEmpty(body)) {
 				task["body"] = new Newtonsoft.Json.Linq.JObject {
-					["contentType"] = "text",
+					["contentType"] = BodyContentType(item["Body"]),
 					["content"] = body
 				};
 			}
@@ -1533,7 +1533,7 @@ namespace VALRABEX.Sync {
 				DateTime birthdayParsed;
 				if (DateTime.TryParse(contact["birthday"].ToString(), out birthdayParsed)) {
 					// Keeps the date only, with the time fixed at 00:00:00.
-					di["Birthday"] = birthdayParsed.Date.ToString("MM/dd/yyyy HH:mm:ss");
+					di["Birthday"] = birthdayParsed.Date.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 
@@ -1592,7 +1592,8 @@ namespace VALRABEX.Sync {
 			// Birthday (date portion only)
 			if (item["Birthday"] != null && !string.IsNullOrEmpty(item["Birthday"].ToString())) {
 				DateTime birthday;
-				if (DateTime.TryParse(item["Birthday"].ToString(), out birthday)) {
+				if (DateTime.TryParseExact(item["Birthday"].ToString(), "MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out birthday)
+						|| DateTime.TryParse(item["Birthday"].ToString(), out birthday)) {
 					// Sent as a date only. Any time part in the stored value is dropped.
 					contact["birthday"] = birthday.ToString("yyyy-MM-dd");
 				}
@@ -2131,7 +2132,7 @@ namespace VALRABEX.Sync {
 
 			if (item["Body"] != null && !string.IsNullOrEmpty(item["Body"].ToString())) {
 				msg["body"] = new Newtonsoft.Json.Linq.JObject {
-					["contentType"] = "text",
+					["contentType"] = BodyContentType(item["Body"]),
 					["content"] = item["Body"].ToString()
 				};
 			}
@@ -2140,19 +2141,24 @@ namespace VALRABEX.Sync {
 			if (item["From"] != null && !string.IsNullOrEmpty(item["From"].ToString())) {
 				msg["from"] = new Newtonsoft.Json.Linq.JObject {
 					["emailAddress"] = new Newtonsoft.Json.Linq.JObject {
-						["address"] = item["From"].ToString()
+						["address"] = (item["From"] is Microsoft.Exchange.WebServices.Data.EmailAddress)
+							? ((Microsoft.Exchange.WebServices.Data.EmailAddress)item["From"]).Address
+							: item["From"].ToString()
 					}
 				};
 			}
 
-			if (item["ToRecipients"] != null && !string.IsNullOrEmpty(item["ToRecipients"].ToString())) {
-				msg["toRecipients"] = ParseRecipients(item["ToRecipients"].ToString());
+			string toList = RecipientsToString(item["ToRecipients"]);
+			if (!string.IsNullOrEmpty(toList)) {
+				msg["toRecipients"] = ParseRecipients(toList);
 			}
-			if (item["CcRecipients"] != null && !string.IsNullOrEmpty(item["CcRecipients"].ToString())) {
-				msg["ccRecipients"] = ParseRecipients(item["CcRecipients"].ToString());
+			string ccList = RecipientsToString(item["CcRecipients"]);
+			if (!string.IsNullOrEmpty(ccList)) {
+				msg["ccRecipients"] = ParseRecipients(ccList);
 			}
-			if (item["BccRecipients"] != null && !string.IsNullOrEmpty(item["BccRecipients"].ToString())) {
-				msg["bccRecipients"] = ParseRecipients(item["BccRecipients"].ToString());
+			string bccList = RecipientsToString(item["BccRecipients"]);
+			if (!string.IsNullOrEmpty(bccList)) {
+				msg["bccRecipients"] = ParseRecipients(bccList);
 			}
 
 			if (item["InternetMessageId"] != null && !string.IsNullOrEmpty(item["InternetMessageId"].ToString())) {
@@ -2160,6 +2166,18 @@ namespace VALRABEX.Sync {
 			}
 
 			return msg;
+		}
+
+		private static string RecipientsToString(object value) {
+			if (value == null) return "";
+			var collection = value as Microsoft.Exchange.WebServices.Data.EmailAddressCollection;
+			if (collection == null) return value.ToString();
+			return string.Join(";", collection.Select(ea => ea.Address).Where(a => !string.IsNullOrEmpty(a)));
+		}
+
+		private static string BodyContentType(object body) {
+			var mb = body as MessageBody;
+			return (mb != null && mb.BodyType == BodyType.HTML && !string.IsNullOrEmpty(mb.ToString())) ? "html" : "text";
 		}
 
 		private Newtonsoft.Json.Linq.JArray ParseRecipients(string recipientList) {
@@ -2294,10 +2312,12 @@ namespace VALRABEX.Sync {
 					return false;
 			}
 			
-			var result = GraphGet(url);
-			// Any failed GET counts as deleted, not only 404. A throttled or unauthorised request
-			// also reports the item as deleted.
-			return result == null; // If we can't find it, it's either deleted or gone
+			EnsureAuth();
+			var response = ExecuteWithRetry(() => httpClient.GetAsync(url).Result, "GET");
+			if (response.IsSuccessStatusCode) return false;
+			// Only a 404 counts as deleted. Throttled, unauthorised or other failed requests
+			// report the item as not deleted.
+			return response.StatusCode == HttpStatusCode.NotFound;
 		}
 	}
 }

@@ -72,7 +72,8 @@ namespace VALRABEX.Sync
 
         private static bool AutodiscoverRedirectionCallback(string redirectionUrl)
         {
-            return true;
+            Uri redirectionUri;
+            return Uri.TryCreate(redirectionUrl, UriKind.Absolute, out redirectionUri) && redirectionUri.Scheme == Uri.UriSchemeHttps;
         }
 
         public static void LaunchBrowserForConsent(string url)
@@ -306,7 +307,7 @@ namespace VALRABEX.Sync
 
                         if (parentFolder != null)
                         {
-                            parentFolder = EnsureFolder(path, parentFolder.FolderClass);
+                            parentFolder = EnsureFolder(path, folderType ?? parentFolder.FolderClass);
 
                             if (parentFolder != null)
                             {
@@ -642,9 +643,18 @@ namespace VALRABEX.Sync
                 string Scope = "https://outlook.office365.com/EWS.AccessAsUser.All";
                 string[] scopes = new string[] { Scope };
 
-                var accounts = pca.GetAccountsAsync().Result;
+                AuthenticationResult authResult = null;
+                try
+                {
+                    var accounts = pca.GetAccountsAsync().Result;
 
-                var authResult = pca.AcquireTokenSilent(scopes, accounts.FirstOrDefault()).ExecuteAsync().Result;
+                    authResult = pca.AcquireTokenSilent(scopes, accounts.FirstOrDefault()).ExecuteAsync().Result;
+                }
+                catch (Exception ex)
+                {
+                    log.Debug("Refresh token did not work: " + ex.Message);
+                    return false;
+                }
                 if (authResult != null)
                 {
                     Service.Credentials = new OAuthCredentials(authResult.AccessToken);
@@ -831,7 +841,8 @@ namespace VALRABEX.Sync
         private static bool ValidateRedirectionUrlCallback(string url)
         {
             Log("ValidateRedirectionUrlCallback: " + url);
-            return true;
+            Uri redirectionUri;
+            return Uri.TryCreate(url, UriKind.Absolute, out redirectionUri) && redirectionUri.Scheme == Uri.UriSchemeHttps;
         }
 
         public bool Discover()
@@ -845,6 +856,7 @@ namespace VALRABEX.Sync
             catch (Exception e)
             {
                 Log("Exception: " + e.Message);
+                return false;
             }
             return true;
         }

@@ -9,6 +9,8 @@ using VALRABEX.Common.Locale;
 
 namespace VALRABEX.Sync {
   public partial class GlobalOptionsDialog : Form {
+    private bool saved;
+
     public GlobalOptionsDialog() {
       InitializeComponent();
     }
@@ -60,6 +62,7 @@ namespace VALRABEX.Sync {
       }
 
       Settings.GlobalOptions.SharedInstance.Save();
+      saved = true;
 
       Close();
     }
@@ -68,6 +71,14 @@ namespace VALRABEX.Sync {
       // Edits from the grid are already in SharedInstance, so Cancel reloads the settings rather
       // than just closing; the button's DialogResult closes the form.
       Settings.GlobalOptions.Reload();
+    }
+
+    protected override void OnFormClosed(FormClosedEventArgs e) {
+      // Any way of closing without OK drops the unsaved grid edits.
+      if (!saved) {
+        Settings.GlobalOptions.Reload();
+      }
+      base.OnFormClosed(e);
     }
 
     private void buttonSendTestNotification_Click(object sender, EventArgs e) {

@@ -24,8 +24,8 @@ namespace VALRABEX.Sync
         {
             get
             {
-                // The first read loads from Graph and caches the result, even an empty one after a
-                // failure, so later reads never retry the request.
+                // The first successful read loads from Graph and caches the result; a failed load
+                // throws and caches nothing, so a later read retries the request.
                 if (attachments == null)
                 {
                     attachments = LoadAttachments();
@@ -37,8 +37,8 @@ namespace VALRABEX.Sync
         private GraphAttachmentCollection LoadAttachments()
         {
             var collection = new GraphAttachmentCollection();
-            // Every exit returns an empty collection rather than null, so callers can always
-            // enumerate the result.
+            // Every exit but a failed load returns a collection rather than null, so callers can
+            // always enumerate the result.
             if (Adapter == null || string.IsNullOrEmpty(MessageId))
             {
                 log.Warn("GraphMessageProxy.LoadAttachments: no adapter or message ID");
@@ -86,8 +86,8 @@ namespace VALRABEX.Sync
                     // array.
                     if (!string.IsNullOrEmpty(contentBytes))
                     {
-                        // Malformed base64 throws here; the catch keeps only attachments added
-                        // before the bad one, so the result can be partial.
+                        // Malformed base64 throws here; the catch rethrows, so no partial result
+                        // is cached.
                         item.Content = Convert.FromBase64String(contentBytes);
                     }
                     else
@@ -103,6 +103,7 @@ namespace VALRABEX.Sync
             catch (Exception ex)
             {
                 log.Error($"GraphMessageProxy.LoadAttachments error: {ex.Message}", ex);
+                throw;
             }
 
             return collection;

@@ -263,6 +263,7 @@ public class SyncEngineTests : IClassFixture<SyncService>
             read.AttachRead();
             Assert.Equal(2, read.GetItemsByActionAndScope(JournalActions.New, scope, "S2E", true));
             Assert.Equal(0, read.GetItemsByActionAndScope(JournalActions.Sync, scope, "S2E", true));
+            Assert.Equal(2, read.GetItemsByActionAndScope(JournalActions.New, "alice:sally", "S2E", true));
             read.CloseJournal();
         }
         go.RotateJournal = true;

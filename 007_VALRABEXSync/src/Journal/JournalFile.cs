@@ -537,7 +537,9 @@ namespace VALRABEX.Sync.Journal {
             bool ret = false;
             inTree = inTree.Substring(2);
             if (recursive) {
-                if (inJournal.Contains(inTree)) {
+                string dir = Enum.GetNames(typeof(ExchangeSyncDirection)).OrderByDescending(n => n.Length).FirstOrDefault(n => inTree.EndsWith(n)) ?? "";
+                string scopePart = inTree.Substring(0, inTree.Length - dir.Length);
+                if (inJournal.EndsWith(dir) && inJournal.Substring(0, inJournal.Length - dir.Length).Contains(scopePart)) {
                     ret = true;
                 }
             } else {

@@ -60,8 +60,8 @@ namespace VALRABEX.Sync.Journal {
             }
             try {
                 JsonSerializer serializer = new JsonSerializer();
-                // Overwrites the whole file with the in-memory dictionary, so counts written
-                // meanwhile by another process are lost.
+                // Overwrites the whole file with the in-memory dictionary; callers re-read the file
+                // under the lock first so counts written by another process are kept.
                 StreamWriter sw = new StreamWriter(path);
                 JsonWriter writer = new JsonTextWriter(sw);
                 writer.Formatting = Formatting.Indented;
@@ -83,6 +83,11 @@ namespace VALRABEX.Sync.Journal {
                 direction.ToString()
             );
 
+            bool locked = mutex.WaitOne(1000);
+            if (locked) {
+                Read();
+            }
+
             // First sight of a key starts it at zero before the increment.
             if (!entries.ContainsKey(key)) {
                 entries[key] = 0;
@@ -91,6 +96,9 @@ namespace VALRABEX.Sync.Journal {
             entries[key]++;
             // Every action writes the file at once, one file write per journal line.
             Write();
+            if (locked) {
+                mutex.ReleaseMutex();
+            }
         }
         public int GetActionCount(string scope, JournalActions action, ExchangeSyncDirection direction, bool recursive) {
             return GetActionCount(scope, action, direction.ToString(), recursive);
@@ -102,8 +110,15 @@ namespace VALRABEX.Sync.Journal {
                     action,
                     ""
                 );
+            bool locked = mutex.WaitOne(1000);
+            if (locked) {
+                Read();
+            }
             entries[key] = count;
             Write();
+            if (locked) {
+                mutex.ReleaseMutex();
+            }
         }
 
         public int GetActionCount(string scope, JournalActions action, string direction, bool recursive) {
@@ -156,7 +171,12 @@ namespace VALRABEX.Sync.Journal {
             bool ret = false;
             inTree = inTree.Substring(2);
             if (recursive) {
-                if (inJournal.Contains(inTree)) {
+                // Keys end in direction + '#' + action; a child scope holds the scope part and
+                // ends in the same suffix.
+                int hash = inTree.LastIndexOf('#');
+                string dir = Enum.GetNames(typeof(ExchangeSyncDirection)).OrderByDescending(n => n.Length).FirstOrDefault(n => inTree.Substring(0, hash).EndsWith(n)) ?? "";
+                string suffix = inTree.Substring(hash - dir.Length);
+                if (inJournal.EndsWith(suffix) && inJournal.Substring(0, inJournal.Length - suffix.Length).Contains(inTree.Substring(0, hash - dir.Length))) {
                     ret = true;
                 }
             } else {

@@ -76,9 +76,9 @@ namespace VALRABEX.Sync.Journal {
             LogRange ret = new LogRange();
             ret.FileMonitor = this;
 
-            // A file changed after rangeFrom is skipped entirely, which leaves out the live log
-            // unless it was last written before the range starts.
-            if (KnownModTime > rangeFrom) {
+            // A file last written before the range starts cannot hold entries in the range,
+            // so it is skipped.
+            if (File.GetLastWriteTime(Path) < rangeFrom) {
                 return ret;
             }
             // For an unchanged file, MinDate and MaxDate from an earlier scan rule out files that

@@ -58,9 +58,12 @@ namespace VALRABEX.Sync.Journal
             Close();
             CreateMutex();
             AcquireMutex();
+            bool r = false;
+            try
+            {
             // Moving to ".tmp" first frees the base name; if that move fails, no backups are
             // shifted and no header is written.
-            bool r = RollFile(baseFileName, baseFileName + ".tmp");
+            r = RollFile(baseFileName, baseFileName + ".tmp");
             if (r)
             {
                 // Runs from the highest slot down so each move goes into a slot already emptied.
@@ -86,10 +89,13 @@ namespace VALRABEX.Sync.Journal
                 }
                 RollFile(baseFileName + ".tmp", baseFileName + ".1");
             }
-
+            }
+            finally
+            {
             ReleaseMutex();
             CloseMutex();
             AttachWrite();
+            }
 
             // A fresh file gets the column header again so readers can map its fields.
             if (r)

@@ -250,8 +250,8 @@ namespace VALRABEX.Sync.Journal
             }
             catch (ArgumentException)
             {
-                // Text the filter syntax does not accept (such as a leading '.') leaves the rows
-                // as they are until the text changes.
+                // Text the filter syntax does not accept (such as a leading '.') clears the filter,
+                // so every row shows until the text changes.
             }
         }
 

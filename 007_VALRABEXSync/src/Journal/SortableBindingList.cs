@@ -114,8 +114,7 @@ namespace VALRABEX.Sync.Journal
             : base(new List<T>())
         {
             comparers = new Dictionary<Type, PropertyComparer<T>>();
-            // Only this constructor subscribes; a list built from an enumeration does not run the
-            // handler.
+            // Both constructors subscribe this handler.
             ListChanged += SortableBindingList_ListChanged;
 
         }
@@ -126,12 +125,21 @@ namespace VALRABEX.Sync.Journal
             // removed from view if it fails the filter.
             if(e.ListChangedType == ListChangedType.ItemAdded && !string.IsNullOrEmpty(filterValue))
             {
-                unfilteredListValue.Add(this[e.NewIndex]);
-                if (!TestFilter(this[e.NewIndex], filterPropertyDescList, filterCompareValueList))
+                T added = this[e.NewIndex];
+                if (!TestFilter(added, filterPropertyDescList, filterCompareValueList))
                 {
                     RemoveAt(e.NewIndex);
                 }
+                unfilteredListValue.Add(added);
             }
+        }
+
+        protected override void RemoveItem(int index)
+        {
+            // While a filter is set, a removed item also leaves the unfiltered list.
+            if (!string.IsNullOrEmpty(filterValue))
+                unfilteredListValue.Remove(this[index]);
+            base.RemoveItem(index);
         }
 
         /// <summary>
@@ -142,6 +150,7 @@ namespace VALRABEX.Sync.Journal
             : base(new List<T>(enumeration))
         {
             comparers = new Dictionary<Type, PropertyComparer<T>>();
+            ListChanged += SortableBindingList_ListChanged;
         }
 
         /// <summary>
@@ -351,6 +360,7 @@ namespace VALRABEX.Sync.Journal
                     }
                     else if (value == "")
                     {
+                        filterValue = null;
                     }
                     else if (
                         Regex.Matches(value, @"[?[\w ]+]? ?[=] ?'?[\w|/: ]+'?", RegexOptions.Singleline).Count > 0)
@@ -364,11 +374,26 @@ namespace VALRABEX.Sync.Journal
                             unfilteredListValue.AddRange(Items);
                         }
                         filterValue = value;
-                        GetFilterMultiParts();
+                        try
+                        {
+                            GetFilterMultiParts();
+                        }
+                        catch (Exception)
+                        {
+                            filterValue = null;
+                            RaiseListChangedEvents = true;
+                            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+                            throw;
+                        }
                         ApplyMultiFilter();
                     }
                     else
+                    {
+                        filterValue = null;
+                        RaiseListChangedEvents = true;
+                        OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
                         throw new ArgumentException("Filter is not in the format: propName = 'value'.");
+                    }
                     RaiseListChangedEvents = true;
 
                     OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
@@ -445,7 +470,7 @@ namespace VALRABEX.Sync.Journal
                 object key = keys[iIndex];
                 if (pdTemp.PropertyType.Name == "String")
                 {
-                    if ((pdTemp.GetValue(element) as string).IndexOf(key as string,
+                    if (((pdTemp.GetValue(element) as string) ?? "").IndexOf(key as string,
                         StringComparison.InvariantCultureIgnoreCase) == -1)
                     {
                         found = false;

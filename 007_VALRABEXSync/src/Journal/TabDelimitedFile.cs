@@ -123,6 +123,8 @@ namespace VALRABEX.Sync.Journal
         log.Error(e.Message);
       }
       ReleaseMutex();
+      if (!r)
+        CloseMutex();
       return r;
     }
 
@@ -145,7 +147,10 @@ namespace VALRABEX.Sync.Journal
       {
         log.Error(e.Message);
       }
-      ReleaseMutex();
+      finally
+      {
+        ReleaseMutex();
+      }
       return r;
     }
 

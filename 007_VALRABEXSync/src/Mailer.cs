@@ -239,8 +239,9 @@ namespace VALRABEX.Sync {
       ) {
       ErrorMessage = null;
 
+      SmtpClient client = null;
+      MailMessage mail = null;
       try {
-        SmtpClient client = null;
 
         if (String.IsNullOrEmpty(host)) {
           // With no host, SmtpClient takes its host and delivery settings from the application
@@ -259,7 +260,7 @@ namespace VALRABEX.Sync {
           }
         }
 
-        MailMessage mail = new MailMessage();
+        mail = new MailMessage();
         // Set FROM
         if (String.IsNullOrEmpty(from)) {
           from = user;
@@ -321,6 +322,14 @@ namespace VALRABEX.Sync {
       }
       catch (Exception ex) {
         ErrorMessage = ex.Message;
+      }
+      finally {
+        if (mail != null) {
+          mail.Dispose();
+        }
+        if (client != null) {
+          client.Dispose();
+        }
       }
     }
 

@@ -542,6 +542,7 @@ namespace VALRABEX.Sync
 				templateId = (n.Type + ".tpl");
 			}
 
+			args["%message%"] = n.Message;
 			ProcessEvent(subject, args, templateId, pType, n);
 		}
 

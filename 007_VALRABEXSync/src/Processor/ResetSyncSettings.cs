@@ -89,7 +89,7 @@ namespace VALRABEX.Sync.Processor
                 SQLiteHistoryAdapter ha = PerUserHistoryAdapter.InitHistoryAdapter(uss);
                 SyncItemSetting item = uss.FindSyncItemSetting(SIS.GetFollowScope());
                 string eventIdentifier = item.MakeSynchFullName();
-                DateTime lastSynched = ha.GetLastUpdate(eventIdentifier, item.SyncBeginTime.ToUniversalTime());
+                DateTime lastSynched = ha != null ? ha.GetLastUpdate(eventIdentifier, item.SyncBeginTime.ToUniversalTime()) : item.SyncBeginTime.ToUniversalTime();
                 // Stored times are shown converted to local time.
                 ListViewItem lvi = new ListViewItem(new string[] { uss.SugarUserId, lastSynched.ToLocalTime().ToShortDateString() + " " + lastSynched.ToLocalTime().ToShortTimeString() });
                 lvi.Tag = uss;

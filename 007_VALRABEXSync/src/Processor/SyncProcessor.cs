@@ -261,6 +261,8 @@ namespace VALRABEX.Sync.Processor {
 			}
 
 			ExchangeSyncTemplate template = InitAdaptersForItem (item);
+			if (template == null)
+				return false;
 			string templateScope =  template.Id;
 			string scope = item.GetScope();
 			string action = scope + "::" + templateScope;

@@ -1107,10 +1107,21 @@ namespace VALRABEX.Sync.Settings
             }
             catch (Exception e)
             {
-                log.Debug("Could not load 'GlobalOptions' from: " + sAppConfigPath, e);
-                // Falls back to defaults with no DataRoot or TemplatesRoot. This covers a corrupt
-                // file and a failed first-run save alike.
-                go = new GlobalOptions();
+                log.Error("Could not load 'GlobalOptions' from: " + sAppConfigPath, e);
+                // Falls back to defaults with the default DataRoot and TemplatesRoot. This covers a corrupt
+                // file and a failed first-run save alike. An existing file is copied aside first, so a later
+                // save does not lose its contents.
+                if (File.Exists(sAppConfigPath))
+                {
+                    try { File.Copy(sAppConfigPath, sAppConfigPath + ".bak", true); }
+                    catch (Exception ce) { log.Error("Could not copy '" + sAppConfigPath + "'", ce); }
+                }
+                go = new GlobalOptions()
+                {
+                    DataRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalDataFolder")),
+                    TemplatesRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalTemplatesFolder")),
+                    EndpointUrl = LS.S("$globalEndpointUrl"),
+                };
             }
             // MessageFilter is [XmlIgnore], so it is always read from its own text file here,
             // including on the fallback path after a failed load. Setting LS after the try covers

@@ -321,6 +321,10 @@ namespace VALRABEX.Sync.Settings {
 			var t1 = GetTemplate();
 			var ol = new ExchangeSyncTemplateOptionsList();
 
+			if (t1 == null) {
+				return ol;
+			}
+
 			ol.AddRange(t1.Options);
 
 			// Follows the Base chain; options already present keep the value from the most derived
@@ -382,8 +386,9 @@ namespace VALRABEX.Sync.Settings {
 
 			var id = TemplateId;
 			// if we use base, then use it for scope
-			if (!string.IsNullOrEmpty(GetTemplate().ScopeId))
-				id = GetTemplate().GetScopeId();
+			var t = GetTemplate();
+			if (t != null && !string.IsNullOrEmpty(t.ScopeId))
+				id = t.GetScopeId();
 			// Example: "user:sugar:Inbox:/Mail/Att" for a child "Att" under root "Mail" on folder
 			// "Inbox".
 			return scope + "/" + id;

@@ -60,7 +60,7 @@ namespace VALRABEX.Sync.Settings
 
 
 					var initial = Util.MakeValidFileName(SugarUserId ?? "");
-					if (IsUniqueStorageId(initial)) {
+					if (ExchangeSugarSyncSettings == null || IsUniqueStorageId(initial)) {
 						return initial;
 					} else {
 						HistoryStorageId = initial;
@@ -174,11 +174,11 @@ namespace VALRABEX.Sync.Settings
 					r.ResolvedFolder = null;
 				}
 				folderTree.GetChildrenCount();
-				unresolvedItems = AllSyncSettings;
+				unresolvedItems = AllSyncSettings.Where(r => r.ResolvedFolder == null).ToList();
 			}
 
-			// Child 0 is the folder tree; the rest are every item in AllSyncSettings, resolved or
-			// not.
+			// Child 0 is the folder tree; the rest are the items in AllSyncSettings not placed in
+			// it.
 			return 1 + unresolvedItems.Count();
 		}
 

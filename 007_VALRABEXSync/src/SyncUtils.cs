@@ -73,9 +73,9 @@ namespace VALRABEX.Sync
             CultureInfo[] cInfoList = CultureInfo.GetCultures(CultureTypes.SpecificCultures);
             foreach (CultureInfo cInfo in cInfoList)
             {
-                // Builds the region from each specific culture's LCID, so one region is checked
+                // Builds the region from each specific culture's name, so one region is checked
                 // once per culture that maps to it; the first match wins.
-                RegionInfo r = new RegionInfo(cInfo.LCID);
+                RegionInfo r = new RegionInfo(cInfo.Name);
                 if (r.TwoLetterISORegionName.ToUpper() == name)
                     return r.TwoLetterISORegionName;
                 if (r.ThreeLetterISORegionName.ToUpper() == name)
@@ -148,8 +148,8 @@ namespace VALRABEX.Sync
         }
 
         /// <summary>
-        /// Unlike CreateNewItem, there is no null check on the processor instance, so without one
-        /// the already-completed delete still returns false.
+        /// Like CreateNewItem, the processor is notified only when one exists; the item is deleted
+        /// either way.
         /// </summary>
         public static bool DeleteItem(SynchAdapter adpt, DataItem item)
         {
@@ -157,7 +157,8 @@ namespace VALRABEX.Sync
             {
                 DateTime changedDate = DateTime.Now;
                 adpt.DeleteItem(item);
-                SyncProcessor.ProcessorInstance.OnItemDeleted(item.Module.name, item, changedDate);
+                if (SyncProcessor.ProcessorInstance != null)
+                    SyncProcessor.ProcessorInstance.OnItemDeleted(item.Module.name, item, changedDate);
                 return true;
             }
             catch (Exception e)
@@ -330,7 +331,7 @@ namespace VALRABEX.Sync
                 exts = new string[] { "" };
 
             string zipRootFolder = (new System.IO.DirectoryInfo(folderPath)).FullName;
-            foreach (var fileToZip in System.IO.Directory.GetFiles(folderPath, "*.*", System.IO.SearchOption.AllDirectories))
+            foreach (var fileToZip in System.IO.Directory.GetFiles(zipRootFolder, "*.*", System.IO.SearchOption.AllDirectories))
             {
                 // A file matching several entries is added once per match, each time replacing its
                 // own earlier part.

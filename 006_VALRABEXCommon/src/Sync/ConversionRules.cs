@@ -92,7 +92,7 @@ namespace VALRABEX.Common.Sync {
                 rule.forFields = new DestinationField[] { f, f2 };
 
                 XmlSerializer serializer = new XmlSerializer(typeof(ConversionRules));
-                Stream outf = File.OpenWrite("Outlook2Sugar.xml");
+                Stream outf = File.Create("Outlook2Sugar.xml");
                 serializer.Serialize(outf, rule);
                 outf.Close();
 

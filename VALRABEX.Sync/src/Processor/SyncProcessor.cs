@@ -571,7 +571,7 @@ namespace VALRABEX.Sync.Processor {
 							SyncUtils.DeleteItem (SyncUtils.DstAdapter, mItem);
 						}
 					}
-					// This can happen if item is deleted -> GetUpdatedItem will return null and items are not synchronized and still dirty, causing infinite loop (#15116)
+					// This can happen if item is deleted -> GetUpdatedItem will return null and items are not synchronized and still dirty, causing infinite loop
 					if (leftItem.Dirty) {
 						leftItem = FromAdapter.GetItemById (moduleFor, leftItem.Id);
 						if (leftItem == null)

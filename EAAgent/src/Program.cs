@@ -53,7 +53,7 @@ namespace EAAgent
             string modExternalId = "";
             string itemExternalId = "";
             string emailAddr = "";
-            string crmBaseUri = "";
+            string crmUser = "";
 
             bool enableStorage = false;
             foreach (string arg in args)
@@ -165,7 +165,7 @@ namespace EAAgent
                         emailAddr = value;
                         break;
                     case "/crmuser":
-                        crmBaseUri = value;
+                        crmUser = value;
                         break;
                     case "/office365":
                         GlobalOptions.SharedInstance.Office365 = true;
@@ -246,7 +246,7 @@ namespace EAAgent
                     // and the process exits with 0.
                     try
                     {
-                        SyncProcessor.DoItemSync(dataDir, repoExternalId, modExternalId, itemExternalId, emailAddr, crmBaseUri);
+                        SyncProcessor.DoItemSync(dataDir, repoExternalId, modExternalId, itemExternalId, emailAddr, crmUser);
                     }
                     catch (System.Exception ex)
                     {

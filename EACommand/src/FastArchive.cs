@@ -506,10 +506,10 @@ namespace EACommand
 
             var wBegin = DateTime.Now;
             Log($"BWriteDb");
-            string tInternetId = msg.Id.UniqueId;
+            string exchangeItemId = msg.Id.UniqueId;
             // The email id and fromid are the same value, so WriteDb takes its crmid/timestamp
             // branch instead of appending relation lists.
-            WriteDb(tInternetId, FastArchiveBegins, msg.Subject, tInternetId, "Emails", dst.Id);
+            WriteDb(exchangeItemId, FastArchiveBegins, msg.Subject, exchangeItemId, "Emails", dst.Id);
             Log($"EWriteDb: {(DateTime.Now - wBegin).ToString()}");
             Log("EFillEmailData");
         }
@@ -574,7 +574,7 @@ namespace EACommand
         private Task PreloadAttachments(EmailMessage msg)
         {
             AttachmentCollection attachments = msg.Attachments;
-            var foo = new List<Task>();
+            var loadTasks = new List<Task>();
             // When attachment archiving is off, nothing is loaded and the returned task is already
             // complete.
             if (optionArchiveAttachments)
@@ -593,10 +593,10 @@ namespace EACommand
                         t.Wait();
                     }
 
-                    foo.Add(t);
+                    loadTasks.Add(t);
                 }
             }
-            return Task.WhenAll(foo);
+            return Task.WhenAll(loadTasks);
         }
         private bool AutoCreateNewLead(string messageId, string emailAddress, string senderName, DataItem dst)
         {
@@ -706,9 +706,9 @@ namespace EACommand
         {
             var tBegin = DateTime.Now;
             Log("BReadExchangeMessage");
-            var foo = eAdapter.GetItemById("Emails", messageId);
+            var message = eAdapter.GetItemById("Emails", messageId);
             Log($"EReadExchangeMessage {(DateTime.Now - tBegin).ToString()}");
-            return foo;
+            return message;
         }
 
         /// <summary>

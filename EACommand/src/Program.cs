@@ -1285,17 +1285,17 @@ namespace EACommand {
                item1[jp.Name] = itemJO.Property(jp.Name).Value.ToString();
                if (isExchange) {
                   if (jp.Name == "Attachments") {
-                     string s = item1[jp.Name] as string;
-                     if (s.Length > 0) {
-                        string s2 = "";
+                     string attachmentList = item1[jp.Name] as string;
+                     if (attachmentList.Length > 0) {
+                        string attachmentPaths = "";
                         // "Expandify"
-                        foreach (string s1 in s.Split(',', ';')) {
-                           string s3 = Path.Combine(Path.GetDirectoryName(fileName), s1);
-                           if (s2 != "")
-                              s2 += ",";
-                           s2 += s3;
+                        foreach (string attachmentName in attachmentList.Split(',', ';')) {
+                           string attachmentPath = Path.Combine(Path.GetDirectoryName(fileName), attachmentName);
+                           if (attachmentPaths != "")
+                              attachmentPaths += ",";
+                           attachmentPaths += attachmentPath;
                         }
-                        item1[jp.Name] = s2;
+                        item1[jp.Name] = attachmentPaths;
                      }
                   }
 
@@ -1397,10 +1397,10 @@ namespace EACommand {
                }
 
 
-               string log = adapterName + ";" + sd[JournalEntry.COL_FROMMOD] + ";" +
+               string entryDescription = adapterName + ";" + sd[JournalEntry.COL_FROMMOD] + ";" +
                   splitted[0] + ";" + splitted[1] + ";" + sd[JournalEntry.COL_FROMID];
 
-               Console.WriteLine("Resync: " + (i + 1) + " of " + resyncArray.Count + "\n" + log);
+               Console.WriteLine("Resync: " + (i + 1) + " of " + resyncArray.Count + "\n" + entryDescription);
                SyncProcessor.DoItemSync(
                   adapterName, sd[JournalEntry.COL_FROMMOD], sd[JournalEntry.COL_FROMID],
                      splitted[0], splitted[1]);
@@ -2028,7 +2028,7 @@ namespace EACommand {
       /// Lower-cased rule ids from /rules, built on first use and cached for the rest of the
       /// process.
       /// </summary>
-      static Dictionary<string, int> rsd = null;
+      static Dictionary<string, int> selectedRuleIds = null;
 
       /// <summary>
       /// With no /rules every template is selected. Otherwise the match is case-insensitive, and
@@ -2038,16 +2038,16 @@ namespace EACommand {
          if (string.IsNullOrEmpty(rules))
             return true;
 
-         if (rsd == null) {
-            rsd = new Dictionary<string, int>();
+         if (selectedRuleIds == null) {
+            selectedRuleIds = new Dictionary<string, int>();
 
-            string[] rts = rules.Split(',', ';');
-            foreach (string s in rts) {
-               rsd[s.Trim().ToLower()] = 1;
+            string[] ruleIds = rules.Split(',', ';');
+            foreach (string s in ruleIds) {
+               selectedRuleIds[s.Trim().ToLower()] = 1;
             }
          }
 
-         if (rsd.ContainsKey(templateId.ToLower()))
+         if (selectedRuleIds.ContainsKey(templateId.ToLower()))
             return true;
 
          return false;

@@ -30,7 +30,7 @@ namespace VALRABEX.B.Sugar
 
         private string impersonateUserId;
 		
-		private CrmSearchInfo[] CrmItemInfoArray = null;
+		private CrmSearchInfo[] searchInfoCache = null;
 
 		/// <summary>
 		/// These four defaults are overwritten process-wide by the ArchiveOptions element the first
@@ -203,7 +203,7 @@ namespace VALRABEX.B.Sugar
         /// </summary>
         public CrmSearchInfo[] GetSearchInfo()
         {
-            if (CrmItemInfoArray == null)
+            if (searchInfoCache == null)
             {
                 List<CrmSearchInfo> crmList = new List<CrmSearchInfo>();
 
@@ -330,9 +330,9 @@ namespace VALRABEX.B.Sugar
 				}
 
                 // For Server and Win32 clients to safely manipulate
-                CrmItemInfoArray = crmList.ToArray();
+                searchInfoCache = crmList.ToArray();
             }
-            return CrmItemInfoArray;
+            return searchInfoCache;
         }
 
         /// <summary>

@@ -310,15 +310,15 @@ namespace VALRABEX.Common {
       try {
         string runKeyPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run";
 
-        RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(runKeyPath, true);
+        RegistryKey runKey = Registry.CurrentUser.OpenSubKey(runKeyPath, true);
 
         if (enable) {
-          hkcu.SetValue(appKey, appPath);
+          runKey.SetValue(appKey, appPath);
         }
         else {
           // DeleteValue throws if the value is absent; the exception is only written to the
           // console.
-          hkcu.DeleteValue(appKey);
+          runKey.DeleteValue(appKey);
         }
       } catch (Exception e) {
         Console.WriteLine(e.StackTrace);

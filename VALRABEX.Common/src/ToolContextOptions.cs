@@ -112,10 +112,10 @@ namespace VALRABEX.Common
             // Both ';' and ',' separate pairs, so a value containing either is split apart. Pairs
             // without exactly one '=' are skipped without error; a null string applies nothing.
             foreach (var kv in overrides.Split(new char[] { ';', ',' })) {
-                var i = kv.Split('=');
-                if (i.Length == 2) {
-                    var key = i[0];
-                    var value = i[1];
+                var parts = kv.Split('=');
+                if (parts.Length == 2) {
+                    var key = parts[0];
+                    var value = parts[1];
                     this[key] = value;
                 }
             }

@@ -153,10 +153,10 @@ namespace VALRABEX.B.Sugar.Soap {
             System.Net.HttpWebRequest retVal = (System.Net.HttpWebRequest)base.GetWebRequest(uri);
             retVal.KeepAlive = false;
             if (PreAuthenticate) {
-                var kred = this.Credentials.GetCredential(uri, "Basic");
-                if (kred != null) {
+                var credential = this.Credentials.GetCredential(uri, "Basic");
+                if (credential != null) {
                     byte[] credentialBuffer = new System.Text.UTF8Encoding().
-                        GetBytes(kred.UserName + ":" + kred.Password);
+                        GetBytes(credential.UserName + ":" + credential.Password);
                     retVal.Headers["Authorization"] =
                         "Basic " + Convert.ToBase64String(credentialBuffer);
                 }

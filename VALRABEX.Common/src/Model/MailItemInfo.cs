@@ -10,7 +10,7 @@ namespace VALRABEX.Common.Model
         /// Returns "" rather than null for a missing key or a null value, so the string getters
         /// below never return null.
         /// </summary>
-        private string s(string id)
+        private string GetString(string id)
         {
             return this[id] + "";
         }
@@ -33,70 +33,70 @@ namespace VALRABEX.Common.Model
 
         public string Subject
         {
-            get { return s("Subject"); }
+            get { return GetString("Subject"); }
             set { this["Subject"] = value; }
         }
 
         public string Body
         {
-            get { return s("Body"); }
+            get { return GetString("Body"); }
             set { this["Body"] = value; }
         }
         public string BodyHTML
         {
-            get { return s("BodyHTML"); }
+            get { return GetString("BodyHTML"); }
             set { this["BodyHTML"] = value; }
         }
 
         public string FromAddr
         {
-            get { return s("FromAddr"); }
+            get { return GetString("FromAddr"); }
             set { this["FromAddr"] = value; }
         }
 
         public string SenderName
         {
-            get { return s("SenderName"); }
+            get { return GetString("SenderName"); }
             set { this["SenderName"] = value; }
         }
 
         public string AddrTo
         {
-            get { return s("AddrTo"); }
+            get { return GetString("AddrTo"); }
             set { this["AddrTo"] = value; }
         }
 
         public string AddrNameTo
         {
-            get { return s("AddrNameTo"); }
+            get { return GetString("AddrNameTo"); }
             set { this["AddrNameTo"] = value; }
         }
 
         public string AddrCC
         {
-            get { return s("AddrCC"); }
+            get { return GetString("AddrCC"); }
             set { this["AddrCC"] = value; }
         }
 
         public string AddrNameCC
         {
-            get { return s("AddrNameCC"); }
+            get { return GetString("AddrNameCC"); }
             set { this["AddrNameCC"] = value; }
         }
 
         public string AddrBCC
         {
-            get { return s("AddrBCC"); }
+            get { return GetString("AddrBCC"); }
             set { this["AddrBCC"] = value; }
         }
         public string AddrNameBCC
         {
-            get { return s("AddrNameBCC"); }
+            get { return GetString("AddrNameBCC"); }
             set { this["AddrNameBCC"] = value; }
         }
         public string MessageId
         {
-            get { return s("MessageId"); }
+            get { return GetString("MessageId"); }
             set { this["MessageId"] = value; }
         }
 

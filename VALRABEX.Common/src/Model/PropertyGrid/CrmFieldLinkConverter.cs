@@ -14,7 +14,7 @@ namespace VALRABEX.Common.Model.PropertyGrid
         public CrmItemPropertyDescriptor _prop;
         private static log4net.ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
-        bool isInCovertFrom;
+        bool isInConvertFrom;
 
         public CrmFieldLinkConverter(CrmItemPropertyDescriptor prop)
         {
@@ -26,8 +26,8 @@ namespace VALRABEX.Common.Model.PropertyGrid
             // Guards against re-entry: writing the item's fields below can trigger another
             // conversion on this converter, and the nested call returns the value unchanged
             // instead of opening a second picker.
-            if (isInCovertFrom) return value;
-            isInCovertFrom = true;
+            if (isInConvertFrom) return value;
+            isInConvertFrom = true;
 
             CrmItemPropertyGridAdapter parent = context.Instance as CrmItemPropertyGridAdapter;
             CrmFieldDescription field = (context.PropertyDescriptor as CrmItemPropertyDescriptor)._field;
@@ -74,12 +74,12 @@ namespace VALRABEX.Common.Model.PropertyGrid
 
                     // The flag must be cleared on every return path, or later edits would return
                     // their input without opening the picker.
-                    isInCovertFrom = false;
+                    isInConvertFrom = false;
                     return linkedDisplay2Result;
                 }
             }
             log.Debug("No res, returning: field :" + displayField.displayField + " returning nothing");
-            isInCovertFrom = false;
+            isInConvertFrom = false;
             return "";
 
         }///////////////// CONVERTER FROM ENDS

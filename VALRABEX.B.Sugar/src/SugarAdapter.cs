@@ -181,7 +181,7 @@ namespace VALRABEX.B.Sugar
             if ((id != null) && (id.Length > 0))
             {
                 //relate the item to USER
-                if ( (moduleName.Equals("Contacts") && (ToolContext.AnyOptionI("synchContactsMode") == 1)) 
+                if ( (moduleName.Equals("Contacts") && (ToolContext.AnyOptionI("synchContactsMode") == (int)SugarSettings.SynchContacts.SCSyncToOutlook)) 
                     || AdapterOptions.B("SetSyncToOutlook")
                     )
                 {

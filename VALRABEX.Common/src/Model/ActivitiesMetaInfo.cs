@@ -74,7 +74,7 @@ namespace VALRABEX.Common.Model
         public static bool IsAutoRefresh( ToolContext tc )
         {
             int sched = tc.AddInOptions.I( "refreshIn" );
-            return ( sched != 0 );
+            return ( sched != (int)ShedulerSettings.SSManually );
         }
 
         /// <summary>

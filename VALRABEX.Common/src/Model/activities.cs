@@ -293,11 +293,11 @@ namespace VALRABEX.Common.Model {
        			return false;
        		}
        		int remind_in_val = tc.AddInOptions.I("remindIn");
-       		if (remind_in_val == 0) {
+       		if (remind_in_val == (int)ReminderSettings.RSNever) {
        			return false;
        		}
 
-            if(remind_in_val == 1){
+            if(remind_in_val == (int)ReminderSettings.RSReminder){
                 remind_in=this.remind_in;
             }
             else{

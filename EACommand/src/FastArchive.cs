@@ -178,8 +178,7 @@ namespace EACommand
             emails.Add(emailAddress);
             foreach (var r in msg.ToRecipients)
             {
-                var ra = ExchangeAdapter.ResolveSMTPAddress(r);
-                emails.Add(ra);
+                emails.Add(ExchangeAdapter.ResolveSMTPAddress(r));
             }
 
             // The CRM search calls in FindRelatedItems go through sAdapter, so AttachCrm has to

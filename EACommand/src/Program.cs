@@ -1620,9 +1620,7 @@ namespace EACommand {
                   os.WriteLine("## {0}", css.Id);
                   os.WriteLine(css.Comment);
 
-                  // The cast assumes each loaded common scenario is also a UserSyncSettings. Any
-                  // other type throws here.
-                  DumpSyncItemSetting(os, ((UserSyncSettings)css).SyncItemSettings, 0);
+                  DumpSyncItemSetting(os, css.SyncItemSettings, 0);
                } else {
                   os.WriteLine("Scenario not found: {0}", fileName);
                }
@@ -1645,7 +1643,7 @@ namespace EACommand {
                if (css != null) {
                   os.WriteLine("<h2>{0}</h2>{1}<br>", css.Id, css.Comment);
 
-                  DumpSyncItemSettingHtml(os, ((UserSyncSettings)css).SyncItemSettings, 0);
+                  DumpSyncItemSettingHtml(os, css.SyncItemSettings, 0);
                } else {
                   os.WriteLine("Scenario not found: {0}", fileName);
                }

@@ -102,9 +102,8 @@ namespace FastSync
 			SugarSettings sugarSettings = SyncProc.SyncSettings.CrmConnectionSettings as SugarSettings;
 
 			restWrapper = new RestWrapperV1();
-            string ws_url = (sugarSettings as SugarSettings).address;
 			// By convention fast sync REST entry is here, no other way to specify it now
-			restWrapper.Url = ws_url + "custom/service/gmsync/rest.php";
+			restWrapper.Url = sugarSettings.address + "custom/service/gmsync/rest.php";
 			restWrapper.v1 = sugarWrapperImpl.soap;
 
       return true;

@@ -413,8 +413,7 @@ namespace VALRABEX.B.Sugar {
 		}
 
 		public bool IsProtocolSupported(ProtocolVersion pv) {
-			int pv1=(int)pv;
-			return (int)protocolVersion>=pv1;
+			return (int)protocolVersion>=(int)pv;
 		}
 
 		public void SelectModule(string name, bool select) {
@@ -429,8 +428,7 @@ namespace VALRABEX.B.Sugar {
 		}
 
 		public bool IsModuleSelected(string name) {
-			bool retval=(checkedModules.IndexOf(";"+name+";")!=-1);
-			return retval;
+			return (checkedModules.IndexOf(";"+name+";")!=-1);
 		}
 
 		public void SelectUser(String id, bool select) {
@@ -445,8 +443,7 @@ namespace VALRABEX.B.Sugar {
 		}
 
 		public bool IsUserSelected(String id) {
-			bool retval=(checkedUsers.IndexOf(";"+id+";")!=-1);
-			return retval;
+			return (checkedUsers.IndexOf(";"+id+";")!=-1);
 		}
 
 		public String[] GetSelectedUsers() {
@@ -474,8 +471,7 @@ namespace VALRABEX.B.Sugar {
 		}
 
 		public bool IsActivitySelected(string name) {
-			bool retval=(checkedActivities.IndexOf(";"+name+";")!=-1);
-			return retval;
+			return (checkedActivities.IndexOf(";"+name+";")!=-1);
 		}
 
 		public virtual void Load() {

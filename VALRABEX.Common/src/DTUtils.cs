@@ -171,8 +171,7 @@ namespace VALRABEX.Common {
 			try {
 				// Unlike parseSugarDateTime, this does no time-zone conversion and logs failures
 				// even when VerboseSugarInfo is off.
-				DateTime ret = DateTime.ParseExact(dt, sugarDateParseFormats, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
-				return ret;
+				return DateTime.ParseExact(dt, sugarDateParseFormats, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
 			}
 			catch(Exception e) {
 				log.Debug("Error parsing:" + dt + ":" + e.Message + ", using DateTime.MinValue" );
@@ -188,8 +187,7 @@ namespace VALRABEX.Common {
 		public static DateTime parseSugarTime(string dt) {
 			log.Debug("parseSugarTime:" + dt);
 			try {
-				DateTime ret = DateTime.ParseExact(dt, sugarDateParseFormats, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
-				return ret;
+				return DateTime.ParseExact(dt, sugarDateParseFormats, System.Globalization.DateTimeFormatInfo.InvariantInfo, System.Globalization.DateTimeStyles.AllowWhiteSpaces);
 			}
 			catch(Exception e) {
 				log.Debug("Error parsing:" + dt + ":" + e.Message + ", using DateTime.MinValue" );

@@ -188,9 +188,7 @@ namespace VALRABEX.B.Sugar.Soap
 
 		public static string CleanInvalidXmlChars(string text)
 {
-    string re = SoapFilter;
-
-    return Regex.Replace(  text, re, string.Empty);
+    return Regex.Replace(  text, SoapFilter, string.Empty);
 }
 
 	}

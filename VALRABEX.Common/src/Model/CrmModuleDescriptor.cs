@@ -121,7 +121,7 @@ namespace VALRABEX.Common.Model
                 if( field.FieldType == CrmFieldTypeEnum.CFTEnum &&
                     field.Options.Count > 0 )
                 {
-                    return ( (CrmNameValue)field.Options[0] ).Name;
+                    return field.Options[0].Name;
                 }
                 return "";
             }

@@ -95,8 +95,7 @@ namespace VALRABEX.Common.Sync {
             // their references (Mono has no ModuleResolve event and throws on adding a handler)
             try { type.Assembly.ModuleResolve += Assembly_ModuleResolve; } catch (NullReferenceException) { }
             
-            object retVal = type.GetMethod("GetValue").Invoke(o, new object[] { src, dst });
-            return retVal;
+            return type.GetMethod("GetValue").Invoke(o, new object[] { src, dst });
         }
 
         private static string CalculateAsmFileName(string codeBase, string hash) {

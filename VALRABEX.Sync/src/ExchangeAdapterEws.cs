@@ -641,7 +641,7 @@ namespace VALRABEX.Sync
                     rfld = (nameChar.ToString() ?? "").ToUpper();
                 }
                 FolderId fIdParent = null;
-                Microsoft.Exchange.WebServices.Data.Folder foRoot = Microsoft.Exchange.WebServices.Data.Folder.Bind(Service, (FolderId)this.Connector.RootFolder);
+                Microsoft.Exchange.WebServices.Data.Folder foRoot = Microsoft.Exchange.WebServices.Data.Folder.Bind(Service, this.Connector.RootFolder);
                 SearchFilter.IsEqualTo searchFilter = new SearchFilter.IsEqualTo(FolderSchema.DisplayName, rfld);
                 foreach (Microsoft.Exchange.WebServices.Data.Folder fldr in foRoot.FindFolders(searchFilter, new FolderView(32767)))
                 {
@@ -690,12 +690,12 @@ namespace VALRABEX.Sync
                 {
                     try
                     {
-                        string cpsuf = "";
+                        string copySuffix = "";
                         if (copyCount > 0)
                         {
-                            cpsuf = " (" + copyCount.ToString() + ")";
+                            copySuffix = " (" + copyCount.ToString() + ")";
                         }
-                        eItem.DisplayName = item["DisplayName"]?.ToString() + cpsuf;
+                        eItem.DisplayName = item["DisplayName"]?.ToString() + copySuffix;
                         eItem.Update();
                         bFolderCreated = true;
                         break;
@@ -731,7 +731,7 @@ namespace VALRABEX.Sync
         }
 
         System.Collections.ArrayList attachedMsg = new System.Collections.ArrayList();
-        Microsoft.Exchange.WebServices.Data.Folder folder = Microsoft.Exchange.WebServices.Data.Folder.Bind(Service, (FolderId)this.Connector.RootFolder);
+        Microsoft.Exchange.WebServices.Data.Folder folder = Microsoft.Exchange.WebServices.Data.Folder.Bind(Service, this.Connector.RootFolder);
 
         attachedMsg = GetFolderItems(strItemType, category, folder, updatedSince, readItemDetails);
           
@@ -942,11 +942,8 @@ namespace VALRABEX.Sync
 
 	    // Define a filter for items that were created or modified since the
 	    // last synchronization.
-	    var sfGT = new SearchFilter.IsGreaterThan(ItemSchema.LastModifiedTime, updatedSince);
+	    var modifiedSinceFilter = new SearchFilter.IsGreaterThan(ItemSchema.LastModifiedTime, updatedSince);
 	    
-	    var sfGTLM = sfGT;
-	    
-            var sfCoverLM = sfGT;
 
 	    string selectCategory;
 	    selectCategory = this.AdapterOptions.S("ExchangeSelectCategory");
@@ -967,7 +964,7 @@ namespace VALRABEX.Sync
 	    if (itemType == "Emails" && AdapterOptions.B("MarkRead"))
 	    {
 		SearchFilter.SearchFilterCollection mailsOnly = new SearchFilter.SearchFilterCollection(LogicalOperator.Or);
-		mailsOnly.Add(sfGTLM);
+		mailsOnly.Add(modifiedSinceFilter);
 		var onlyUnread = new SearchFilter.IsEqualTo(EmailMessageSchema.IsRead, false);
 		mailsOnly.Add(onlyUnread);
 
@@ -979,7 +976,7 @@ namespace VALRABEX.Sync
 		if (DateTime.TryParse(this.AdapterOptions.S("SkipAppointmentsStartBefore"), out skipAppoBefore))
 		{
 		    SearchFilter.SearchFilterCollection appo = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
-		    appo.Add(sfGTLM);
+		    appo.Add(modifiedSinceFilter);
 		    var startFilter = new SearchFilter.IsGreaterThanOrEqualTo(AppointmentSchema.Start, skipAppoBefore);
 		    appo.Add(startFilter);
 		    
@@ -988,7 +985,7 @@ namespace VALRABEX.Sync
 		}
 		else
 		{
-		    lastSynchronized.Add(sfCoverLM);
+		    lastSynchronized.Add(modifiedSinceFilter);
 		}
 	    }
 	    else if (itemType == "Tasks" && !string.IsNullOrEmpty(this.AdapterOptions.S("SkipTasksStartBefore")) && this.Connector.ExchangeVersion != ExchangeVersion.Exchange2007_SP1 )
@@ -1014,19 +1011,19 @@ namespace VALRABEX.Sync
 
 		    task.Add(startDueLimit);
 
-		    task.Add(sfGTLM);
+		    task.Add(modifiedSinceFilter);
 
 		    lastSynchronized.Add(task);
 		    
 		}
 		else
 		{
-		    lastSynchronized.Add(sfCoverLM);
+		    lastSynchronized.Add(modifiedSinceFilter);
 		}
 	    }
 	    else
 	    {
-		lastSynchronized.Add(sfCoverLM);
+		lastSynchronized.Add(modifiedSinceFilter);
 	    }
 
 	    // The item-class filter always comes last, so other item classes in the folder are never
@@ -1925,9 +1922,9 @@ namespace VALRABEX.Sync
 			    // A Birthday at exactly 00:00 is moved to 12:00 on the same day.
 			    if (propName == "Birthday" )
 			    {
-				if (((DateTime)(value as Object)).Hour == 0)
+				if (((DateTime)value).Hour == 0)
 				{
-				    value = ((DateTime)(value as Object)).AddHours(12);
+				    value = ((DateTime)value).AddHours(12);
 				}
 			    }
 			}
@@ -1947,8 +1944,8 @@ namespace VALRABEX.Sync
 			    }
 			    else
 			   {
-                    string referenceClass = value?.ToString() ?? "";
-			    vv = Convert.ToDateTime(referenceClass);
+                    string valueText = value?.ToString() ?? "";
+			    vv = Convert.ToDateTime(valueText);
 			    };
 			    if (propName == "Birthday")
 			    {
@@ -1962,13 +1959,12 @@ namespace VALRABEX.Sync
 		    }
 		    else if (dataType.Equals("Microsoft.Exchange.WebServices.Data.MessageBody"))
 		    {
-                    string referenceClass = value?.ToString() ?? "";
-				    if (!string.IsNullOrEmpty(referenceClass))
+                    string valueText = value?.ToString() ?? "";
+				    if (!string.IsNullOrEmpty(valueText))
 			        {
 			            MessageBody b = new MessageBody();
                         b.BodyType = BodyType.HTML;
-                        string referenceClass1 = value?.ToString() ?? "";
-                        b.Text = referenceClass1;
+                        b.Text = valueText;
 			            value = b;
 			        }
 			        else
@@ -1995,11 +1991,11 @@ namespace VALRABEX.Sync
                     {
                         EmailAddressCollection col = (EmailAddressCollection)p1.GetValue(exchangeItem, null);
                         col.Clear();
-						string camln = value as string;
-						if (camln != null)
+						string addressList = value as string;
+						if (addressList != null)
 						{
-							String[] aj = camln.Split(',', ';');
-						foreach (var s in aj)
+							String[] addresses = addressList.Split(',', ';');
+						foreach (var s in addresses)
 						{
 						    string ns = s.Trim();
 						    if (ns.Length > 0)
@@ -2020,8 +2016,8 @@ namespace VALRABEX.Sync
 			    if (null != p1)
 			    {
 				AttachmentCollection col = (AttachmentCollection)p1.GetValue(exchangeItem, null);
-				String[] aj = (value as string).Split(',', ';');
-				foreach (var s in aj)
+				String[] filePaths = (value as string).Split(',', ';');
+				foreach (var s in filePaths)
 				{
 				    if (s.Trim().Length > 0)
 				    {
@@ -2043,8 +2039,8 @@ namespace VALRABEX.Sync
 				// Attendees, like recipients, are cleared first, so the list becomes exactly the
 				// given addresses.
 				col.Clear();
-				String[] aj = (value as string).Split(',', ';');
-				foreach (var s in aj)
+				String[] addresses = (value as string).Split(',', ';');
+				foreach (var s in addresses)
 				{
 				    if (s.Trim().Length > 0)
 				    {
@@ -2159,8 +2155,8 @@ namespace VALRABEX.Sync
                 	  if(propName == "0x3A45" && exchangeItem is Contact)
 			    {
 
-                        string valueReferenceClass = value?.ToString() ?? "";
-                        if (string.IsNullOrEmpty(valueReferenceClass ))
+                        string valueText = value?.ToString() ?? "";
+                        if (string.IsNullOrEmpty(valueText ))
 				    {
 					if (GlobalOptions.VerboseFieldValues)
 					    log.Debug("Skip EMPTY Value: " + propName );
@@ -2610,8 +2606,8 @@ namespace VALRABEX.Sync
 		{
 		    SearchFilter.IsEqualTo filter = new SearchFilter.IsEqualTo();
 		    filter.PropertyDefinition = PidLidCleanGlobalObjectId;
-            string referenceClass = value?.ToString() ?? "";
-            filter.Value = GetObjectIdStringFromUid(referenceClass);
+            string valueText = value?.ToString() ?? "";
+            filter.Value = GetObjectIdStringFromUid(valueText);
 		    searchFilterCollection.Add(filter);
 		}
 		else if (value is string)

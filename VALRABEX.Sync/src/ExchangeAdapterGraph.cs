@@ -28,7 +28,7 @@ namespace VALRABEX.Sync {
 		private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 		
 		private const string GraphBaseUrl = "https://graph.microsoft.com/v1.0";
-		private const string BG = GraphBaseUrl + "/users/";
+		private const string GraphUsersUrl = GraphBaseUrl + "/users/";
 		
 		private HttpClient httpClient;
 		private const int MaxRetryAttempts = 3;
@@ -294,7 +294,7 @@ namespace VALRABEX.Sync {
 		/// Generic Graph event PATCH for external callers.
 		/// </summary>
 		public void PatchEvent(string eventId, JObject patchBody) {
-			var url = BG + TargetUser + "/events/" + eventId;
+			var url = GraphUsersUrl + TargetUser + "/events/" + eventId;
 			GraphPatch(url, patchBody.ToString());
 		}
 
@@ -303,7 +303,7 @@ namespace VALRABEX.Sync {
 		/// </summary>
 		public void SetLastModificationTime(DataItem item) {
 			if (string.IsNullOrEmpty(item?.Id)) return;
-			var url = BG + TargetUser + "/events/" + item.Id + "?$select=lastModifiedDateTime";
+			var url = GraphUsersUrl + TargetUser + "/events/" + item.Id + "?$select=lastModifiedDateTime";
 			var res = GraphGet(url);
 			if (res != null) {
 				DateTime dt;
@@ -412,7 +412,7 @@ namespace VALRABEX.Sync {
 			var parentId = GetCurrentMailFolderId();
 			if (string.IsNullOrEmpty(parentId)) return results;
 
-			var url = BG + TargetUser + "/mailFolders/" + parentId + "/childFolders?$select=id,displayName,totalItemCount";
+			var url = GraphUsersUrl + TargetUser + "/mailFolders/" + parentId + "/childFolders?$select=id,displayName,totalItemCount";
 			
 			while (!string.IsNullOrEmpty(url)) {
 				var result = GraphGet(url);
@@ -466,9 +466,9 @@ namespace VALRABEX.Sync {
 			string folderId = GetCurrentContactFolderId();
 			string url;
 			if (!string.IsNullOrEmpty(folderId) && folderId != "contacts") {
-				url = BG + TargetUser + "/contactFolders/" + folderId + "/contacts?$select=" + selectFields + "&$top=100" + filter + expandExt;
+				url = GraphUsersUrl + TargetUser + "/contactFolders/" + folderId + "/contacts?$select=" + selectFields + "&$top=100" + filter + expandExt;
 			} else {
-				url = BG + TargetUser + "/contacts?$select=" + selectFields + "&$top=100" + filter + expandExt;
+				url = GraphUsersUrl + TargetUser + "/contacts?$select=" + selectFields + "&$top=100" + filter + expandExt;
 			}
 			log.Debug("Graph: GetContacts URL: " + url.Substring(0, Math.Min(url.Length, 150)));
 
@@ -501,7 +501,7 @@ namespace VALRABEX.Sync {
 				filter = string.Format("&$filter=lastModifiedDateTime ge {0:yyyy-MM-ddTHH:mm:ssZ}", updatedSince.ToUniversalTime());
 			}
 			
-			string url = BG + TargetUser + "/events?$select=" + selectFields + "&$top=100" + filter;
+			string url = GraphUsersUrl + TargetUser + "/events?$select=" + selectFields + "&$top=100" + filter;
 			bool syncPrivate = AdapterOptions.B("ExchangeSyncPrivate");
 
 			int nDays = 0;
@@ -594,7 +594,7 @@ namespace VALRABEX.Sync {
 			string endStr = endDate.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
 			// calendarView expands recurring series inside the window. This is where individual
 			// occurrences come from, since the series master was skipped in GetEvents.
-			string url = BG + TargetUser + "/calendarView?startDateTime=" + startStr + "&endDateTime=" + endStr + "&$select=" + selectFields + "&$top=100";
+			string url = GraphUsersUrl + TargetUser + "/calendarView?startDateTime=" + startStr + "&endDateTime=" + endStr + "&$select=" + selectFields + "&$top=100";
 			
 			while (!string.IsNullOrEmpty(url)) {
 				var result = GraphGet(url, tzHeaders);
@@ -633,7 +633,7 @@ namespace VALRABEX.Sync {
 		/// </summary>
 		public void AddMessageCategory(string messageId, string category) {
 			// Get existing categories first
-			var url = BG + TargetUser + "/messages/" + messageId + "?$select=categories";
+			var url = GraphUsersUrl + TargetUser + "/messages/" + messageId + "?$select=categories";
 			var current = GraphGet(url);
 			if (current == null) return;
 			
@@ -643,7 +643,7 @@ namespace VALRABEX.Sync {
 			// The check ignores case, so "Red" is not added when "red" is already present.
 			if (!existingCats.Contains(category, StringComparer.OrdinalIgnoreCase)) {
 				existingCats.Add(category);
-				var patchUrl = BG + TargetUser + "/messages/" + messageId;
+				var patchUrl = GraphUsersUrl + TargetUser + "/messages/" + messageId;
 				var payload = new JObject { ["categories"] = new JArray(existingCats) };
 				GraphPatch(patchUrl, payload.ToString());
 			}
@@ -715,7 +715,7 @@ namespace VALRABEX.Sync {
 				filter = string.Format("&$filter=lastModifiedDateTime ge {0:yyyy-MM-ddTHH:mm:ssZ}", updatedSince.ToUniversalTime());
 			}
 			
-			string url = BG + TargetUser + "/mailFolders/" + mailFolderId + "/messages?$select=" + selectFields + "&$top=100" + filter;
+			string url = GraphUsersUrl + TargetUser + "/mailFolders/" + mailFolderId + "/messages?$select=" + selectFields + "&$top=100" + filter;
 
 			while (!string.IsNullOrEmpty(url)) {
 				var result = GraphGet(url);
@@ -763,9 +763,9 @@ namespace VALRABEX.Sync {
 			string taskListId = GetDefaultTaskListId();
 			string url;
 			if (!string.IsNullOrEmpty(taskListId)) {
-				url = BG + TargetUser + "/outlook/taskFolders/" + taskListId + "/tasks?$select=" + selectFields + "&$top=100" + filter;
+				url = GraphUsersUrl + TargetUser + "/outlook/taskFolders/" + taskListId + "/tasks?$select=" + selectFields + "&$top=100" + filter;
 			} else {
-				url = BG + TargetUser + "/outlook/tasks?$select=" + selectFields + "&$top=100" + filter;
+				url = GraphUsersUrl + TargetUser + "/outlook/tasks?$select=" + selectFields + "&$top=100" + filter;
 			}
 
 			while (!string.IsNullOrEmpty(url)) {
@@ -793,7 +793,7 @@ namespace VALRABEX.Sync {
 			// null, so the next call queries Graph again.
 			if (!string.IsNullOrEmpty(defaultTaskListId)) return defaultTaskListId;
 			
-			var url = BG + TargetUser + "/outlook/taskFolders?$select=id,name,isDefaultFolder";
+			var url = GraphUsersUrl + TargetUser + "/outlook/taskFolders?$select=id,name,isDefaultFolder";
 			log.Debug("Graph: GetDefaultTaskListId URL: " + url);
 			var result = GraphGet(url);
 			if (result != null) {
@@ -919,9 +919,9 @@ namespace VALRABEX.Sync {
 				string taskListId = GetDefaultTaskListId();
 				string url;
 				if (!string.IsNullOrEmpty(taskListId)) {
-					url = BG + TargetUser + "/outlook/taskFolders/" + taskListId + "/tasks";
+					url = GraphUsersUrl + TargetUser + "/outlook/taskFolders/" + taskListId + "/tasks";
 				} else {
-					url = BG + TargetUser + "/outlook/tasks";
+					url = GraphUsersUrl + TargetUser + "/outlook/tasks";
 				}
 				var result = GraphPost(url, graphTask.ToString());
 				if (result != null) {
@@ -929,7 +929,7 @@ namespace VALRABEX.Sync {
 				}
 			} else {
 				// Update existing task
-				var url = BG + TargetUser + "/outlook/tasks/" + item.Id;
+				var url = GraphUsersUrl + TargetUser + "/outlook/tasks/" + item.Id;
 				GraphPatch(url, graphTask.ToString());
 			}
 		}
@@ -1021,7 +1021,7 @@ namespace VALRABEX.Sync {
 		}
 
 		private DataItem GetFolderById(string id) {
-			var url = BG + TargetUser + "/mailFolders/" + id + "?$select=id,displayName";
+			var url = GraphUsersUrl + TargetUser + "/mailFolders/" + id + "?$select=id,displayName";
 			var result = GraphGet(url);
 			if (result == null) return null;
 			
@@ -1037,14 +1037,14 @@ namespace VALRABEX.Sync {
 		}
 
 		private DataItem GetContactById(string id) {
-			var url = BG + TargetUser + "/contacts/" + id + "?$expand=singleValueExtendedProperties($filter=id eq 'String 0x3A2E' or id eq 'String 0x3A51')";
+			var url = GraphUsersUrl + TargetUser + "/contacts/" + id + "?$expand=singleValueExtendedProperties($filter=id eq 'String 0x3A2E' or id eq 'String 0x3A51')";
 			var result = GraphGet(url);
 			if (result == null) return null;
 			return GraphContactToDataItem(result);
 		}
 
 		private DataItem GetEventById(string id) {
-			var url = BG + TargetUser + "/events/" + id;
+			var url = GraphUsersUrl + TargetUser + "/events/" + id;
 			var result = GraphGet(url, GetTimezoneHeaders());
 			if (result == null) return null;
 
@@ -1073,14 +1073,14 @@ namespace VALRABEX.Sync {
 		}
 
 		private DataItem GetMessageById(string id) {
-			var url = BG + TargetUser + "/messages/" + id + "?$select=id,subject,body,from,toRecipients,ccRecipients,bccRecipients,internetMessageId,createdDateTime,sentDateTime,lastModifiedDateTime,hasAttachments,categories,parentFolderId";
+			var url = GraphUsersUrl + TargetUser + "/messages/" + id + "?$select=id,subject,body,from,toRecipients,ccRecipients,bccRecipients,internetMessageId,createdDateTime,sentDateTime,lastModifiedDateTime,hasAttachments,categories,parentFolderId";
 			var result = GraphGet(url);
 			if (result == null) return null;
 			return GraphMessageToDataItem(result);
 		}
 
 		private DataItem GetTaskById(string id) {
-			var url = BG + TargetUser + "/outlook/tasks/" + id;
+			var url = GraphUsersUrl + TargetUser + "/outlook/tasks/" + id;
 			var result = GraphGet(url);
 			if (result == null) return null;
 			return GraphTaskToDataItem(result);
@@ -1137,9 +1137,9 @@ namespace VALRABEX.Sync {
 				string folderId = GetCurrentContactFolderId();
 				string url;
 				if (!string.IsNullOrEmpty(folderId) && folderId != "contacts") {
-					url = BG + TargetUser + "/contactFolders/" + folderId + "/contacts";
+					url = GraphUsersUrl + TargetUser + "/contactFolders/" + folderId + "/contacts";
 				} else {
-					url = BG + TargetUser + "/contacts";
+					url = GraphUsersUrl + TargetUser + "/contacts";
 				}
 				var result = GraphPost(url, graphContact.ToString());
 				if (result != null) {
@@ -1152,7 +1152,7 @@ namespace VALRABEX.Sync {
 				}
 			} else {
 				// Update existing contact
-				var url = BG + TargetUser + "/contacts/" + item.Id;
+				var url = GraphUsersUrl + TargetUser + "/contacts/" + item.Id;
 				var result = GraphPatch(url, graphContact.ToString());
 				if (result != null) {
 					DateTime dt;
@@ -1171,7 +1171,7 @@ namespace VALRABEX.Sync {
 
 			if (string.IsNullOrEmpty(item.Id)) {
 				// Create new event
-				var url = BG + TargetUser + "/events";
+				var url = GraphUsersUrl + TargetUser + "/events";
 				var result = GraphPost(url, graphEvent.ToString());
 				if (result != null) {
 					item.Id = result["id"]?.ToString();
@@ -1183,7 +1183,7 @@ namespace VALRABEX.Sync {
 				}
 			} else {
 				// Update existing event
-				var url = BG + TargetUser + "/events/" + item.Id;
+				var url = GraphUsersUrl + TargetUser + "/events/" + item.Id;
 				var result = GraphPatch(url, graphEvent.ToString());
 				if (result != null) {
 					DateTime dt;
@@ -1222,16 +1222,16 @@ namespace VALRABEX.Sync {
 			if (string.IsNullOrEmpty(item.Id)) {
 				string url;
 				if (!string.IsNullOrEmpty(mailFolderId)) {
-					url = BG + TargetUser + "/mailFolders/" + mailFolderId + "/messages";
+					url = GraphUsersUrl + TargetUser + "/mailFolders/" + mailFolderId + "/messages";
 				} else {
-					url = BG + TargetUser + "/messages";
+					url = GraphUsersUrl + TargetUser + "/messages";
 				}
 				var result = GraphPost(url, graphMsg.ToString());
 				if (result != null) {
 					item.Id = result["id"]?.ToString();
 				}
 			} else {
-				var url = BG + TargetUser + "/messages/" + item.Id;
+				var url = GraphUsersUrl + TargetUser + "/messages/" + item.Id;
 				GraphPatch(url, graphMsg.ToString());
 			}
 		}
@@ -1256,7 +1256,7 @@ namespace VALRABEX.Sync {
 				}
 				
 				// First check if folder already exists by name
-				var filterUrl = BG + TargetUser + "/mailFolders/" + parentId + "/childFolders?$filter=displayName eq '" + Uri.EscapeDataString(displayName.Replace("'", "''")) + "'&$select=id";
+				var filterUrl = GraphUsersUrl + TargetUser + "/mailFolders/" + parentId + "/childFolders?$filter=displayName eq '" + Uri.EscapeDataString(displayName.Replace("'", "''")) + "'&$select=id";
 				var existing = GraphGet(filterUrl);
 				if (existing != null) {
 					var existingValues = existing["value"] as Newtonsoft.Json.Linq.JArray;
@@ -1269,7 +1269,7 @@ namespace VALRABEX.Sync {
 				
 				// Create new folder
 				var createBody = "{\"displayName\":\"" + displayName.Replace("\"", "\\\"") + "\"}";
-				var createUrl = BG + TargetUser + "/mailFolders/" + parentId + "/childFolders";
+				var createUrl = GraphUsersUrl + TargetUser + "/mailFolders/" + parentId + "/childFolders";
 				var result = GraphPost(createUrl, createBody);
 				if (result != null) {
 					item.Id = result["id"]?.ToString();
@@ -1280,7 +1280,7 @@ namespace VALRABEX.Sync {
 				var displayName = item["DisplayName"]?.ToString();
 				if (!string.IsNullOrEmpty(displayName)) {
 					var patchBody = "{\"displayName\":\"" + displayName.Replace("\"", "\\\"") + "\"}";
-					var url = BG + TargetUser + "/mailFolders/" + item.Id;
+					var url = GraphUsersUrl + TargetUser + "/mailFolders/" + item.Id;
 					GraphPatch(url, patchBody);
 				}
 			}
@@ -1295,14 +1295,14 @@ namespace VALRABEX.Sync {
 			
 			switch (itemType) {
 				case "Contacts":
-					return GraphPermanentDelete(BG + TargetUser + "/contacts/" + item.Id);
+					return GraphPermanentDelete(GraphUsersUrl + TargetUser + "/contacts/" + item.Id);
 				case "Appointments":
 				case "Meetings":
-					return GraphPermanentDelete(BG + TargetUser + "/events/" + item.Id);
+					return GraphPermanentDelete(GraphUsersUrl + TargetUser + "/events/" + item.Id);
 				case "Emails":
-					return GraphPermanentDelete(BG + TargetUser + "/messages/" + item.Id);
+					return GraphPermanentDelete(GraphUsersUrl + TargetUser + "/messages/" + item.Id);
 				case "Tasks":
-					return GraphDelete(BG + TargetUser + "/outlook/tasks/" + item.Id);
+					return GraphDelete(GraphUsersUrl + TargetUser + "/outlook/tasks/" + item.Id);
 				default:
 					log.Debug("Graph: DeleteItem not implemented for module: " + itemType);
 					return false;
@@ -1367,7 +1367,7 @@ namespace VALRABEX.Sync {
 			// Fetch the top 100 events from Graph API
 			string url;
 			if (filterStr != "") {
-				url = BG + TargetUser + "/events?$filter=" + filterStr + "&$select=id,subject,sensitivity&$top=100";
+				url = GraphUsersUrl + TargetUser + "/events?$filter=" + filterStr + "&$select=id,subject,sensitivity&$top=100";
 			} else {
 				// If no date filters, but subject is specified, fetch top 100 to match subject locally
 				if (string.IsNullOrEmpty(subjectToMatch)) {
@@ -1375,7 +1375,7 @@ namespace VALRABEX.Sync {
 				}
 				// With only a subject to go on, just the first 100 events are looked at. A
 				// matching event beyond those is not found.
-				url = BG + TargetUser + "/events?$select=id,subject,sensitivity&$top=100";
+				url = GraphUsersUrl + TargetUser + "/events?$select=id,subject,sensitivity&$top=100";
 			}
 			
 			var result = GraphGet(url, GetTimezoneHeaders());
@@ -2239,9 +2239,9 @@ namespace VALRABEX.Sync {
 			string itemType = dataItem.Module?.name ?? dataItem.ItemType ?? "";
 			string url;
 			if (itemType == "Appointments" || itemType == "Meetings") {
-				url = BG + TargetUser + "/events/" + dataItem.Id;
+				url = GraphUsersUrl + TargetUser + "/events/" + dataItem.Id;
 			} else {
-				url = BG + TargetUser + "/messages/" + dataItem.Id;
+				url = GraphUsersUrl + TargetUser + "/messages/" + dataItem.Id;
 			}
 			GraphPatch(url, patch.ToString());
 
@@ -2295,17 +2295,17 @@ namespace VALRABEX.Sync {
 			string url;
 			switch (itemType) {
 				case "Contacts":
-					url = BG + TargetUser + "/contacts/" + di.Id + "?$select=id";
+					url = GraphUsersUrl + TargetUser + "/contacts/" + di.Id + "?$select=id";
 					break;
 				case "Appointments":
 				case "Meetings":
-					url = BG + TargetUser + "/events/" + di.Id + "?$select=id";
+					url = GraphUsersUrl + TargetUser + "/events/" + di.Id + "?$select=id";
 					break;
 				case "Emails":
-					url = BG + TargetUser + "/messages/" + di.Id + "?$select=id";
+					url = GraphUsersUrl + TargetUser + "/messages/" + di.Id + "?$select=id";
 					break;
 				case "Tasks":
-					url = BG + TargetUser + "/outlook/tasks/" + di.Id + "?$select=id";
+					url = GraphUsersUrl + TargetUser + "/outlook/tasks/" + di.Id + "?$select=id";
 					break;
 				// Unknown types always report "not deleted".
 				default:

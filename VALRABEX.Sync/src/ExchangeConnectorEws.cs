@@ -614,10 +614,10 @@ namespace VALRABEX.Sync
                 return true;
             }
 
-            var pca = this.cca as ConfidentialClientApplication;
-            if (pca != null)
+            var confidentialApp = this.cca as ConfidentialClientApplication;
+            if (confidentialApp != null)
             {
-               var authResult = pca.AcquireTokenForClient(new string[] { "https://outlook.office365.com/.default" }).ExecuteAsync().Result;
+               var authResult = confidentialApp.AcquireTokenForClient(new string[] { "https://outlook.office365.com/.default" }).ExecuteAsync().Result;
                 if (authResult != null)
                 {
                     appTokenExpiresOn = authResult.ExpiresOn;

@@ -106,15 +106,15 @@ namespace VALRABEX.Sync
 				message = CreateDailySummary();
 
 			var n_entryType = MapNotificationEntryType(nType);
-			var n_n = new Notification() { Type = nType, Timestamp = DateTime.Now, Message = message, EntryType = n_entryType, ProfileName = RunningProfileName };
+			var notification = new Notification() { Type = nType, Timestamp = DateTime.Now, Message = message, EntryType = n_entryType, ProfileName = RunningProfileName };
 			if (RunningProfileName == GO.LS.S("$globalServiceName"))
 			{
 				if (MonitorHost.SharedInstance != null)
 				{
-					MonitorHost.SharedInstance.RegisterNotification(n_n);
+					MonitorHost.SharedInstance.RegisterNotification(notification);
 				}
 			}
-			RegisterEvent(n_n);
+			RegisterEvent(notification);
 		}
 
 		public void RegisterEvent(Notification n)
@@ -255,10 +255,10 @@ namespace VALRABEX.Sync
 				return;
 			try
 			{
-				string fast = GetNotificationSummaryPath(profileName);
+				string summaryPath = GetNotificationSummaryPath(profileName);
 				var serializer = new JsonSerializer();
 
-				var sw = new StreamWriter(fast);
+				var sw = new StreamWriter(summaryPath);
 				var writer = new JsonTextWriter(sw);
 				writer.Formatting = Formatting.Indented;
 				serializer.Serialize(writer, notificationSummary);
@@ -787,11 +787,11 @@ namespace VALRABEX.Sync
 			if (nc == null)
 				return "";
 
-			string toopTipText = "";
+			string tooltipText = "";
 			foreach (var n in nc)
-				toopTipText += n.ToString();
+				tooltipText += n.ToString();
 
-			return toopTipText;
+			return tooltipText;
 		}
 
 		public static string GetNotificationTooltipText(List<Notification> nc, NotificationEntryType entryType)
@@ -799,21 +799,21 @@ namespace VALRABEX.Sync
 			if (nc == null)
 				return "";
 
-			string toopTipText = "";
+			string tooltipText = "";
 			foreach (var n in nc)
 				if (n.EntryType == entryType)
-					toopTipText += n.ToString();
+					tooltipText += n.ToString();
 
-			return toopTipText;
+			return tooltipText;
 		}
 
 		public static int GetNotificationCount(List<Notification> nc, NotificationEntryType entryType)
 		{
-			int nn = 0;
+			int count = 0;
 			foreach (var n in nc)
 				if (n.EntryType == entryType)
-					nn++;
-			return nn;
+					count++;
+			return count;
 		}
 
 		public static bool HasNotificationSeverity(List<Notification> nc, NotificationEntryType entryType)

@@ -136,9 +136,9 @@ namespace VALRABEX.Sync.ClientServer
 
                 MonitorServiceResponse resp = MonitorHostClient.GetAgents(go);
                 if (resp != null && resp.RunningAgents.Length > 0)
-                    response.Output = (true.ToString() as string);
+                    response.Output = true.ToString();
                 else
-                    response.Output = (false.ToString() as string);
+                    response.Output = false.ToString();
 
                 log.Debug("Is "+request.TenantId + ":" + request.TenantPort + " running? " + response.Output);
                 response.Success = true;

@@ -92,11 +92,11 @@ namespace VALRABEX.Sync.ClientServer
 
         public static bool IsRunning(string tenantId, string tenantPort)
         {
-            string pid = CallMasterService(MasterServerCommand.IsRunning, tenantId, tenantPort, "").Output;
-            bool b = false;
-            if (bool.TryParse(pid, out b))
+            string output = CallMasterService(MasterServerCommand.IsRunning, tenantId, tenantPort, "").Output;
+            bool running = false;
+            if (bool.TryParse(output, out running))
             {
-                return b;
+                return running;
             }
             return false;
         }

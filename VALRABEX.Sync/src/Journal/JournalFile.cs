@@ -444,9 +444,8 @@ namespace VALRABEX.Sync.Journal {
                 }
                 string jscope = fields[JournalEntry.COL_SCOPE] + fields[JournalEntry.COL_DIRECTION];
                 if (CompareScopes(nodeScope, jscope, recursive)) {
-                    // These hold ids, not modules; the module columns are read separately below.
-                    string frommod = fields[JournalEntry.COL_FROMID];
-                    string tomod = fields[JournalEntry.COL_TOID];
+                    string fromId = fields[JournalEntry.COL_FROMID];
+                    string toId = fields[JournalEntry.COL_TOID];
                     bool ok = false;
                     // With no ids given every scope match is kept; otherwise a row is kept if
                     // either id equals its from or to id.
@@ -454,12 +453,12 @@ namespace VALRABEX.Sync.Journal {
                         ok = true;
                     }
                     if (!String.IsNullOrEmpty(id1)) {
-                        if (id1 == frommod || id1 == tomod) {
+                        if (id1 == fromId || id1 == toId) {
                             ok = true;
                         }
                     }
                     if (!String.IsNullOrEmpty(id2)) {
-                        if (id2 == frommod || id2 == tomod){
+                        if (id2 == fromId || id2 == toId){
                             ok = true;
                         }
                     }
@@ -512,9 +511,9 @@ namespace VALRABEX.Sync.Journal {
                         Direction = dir,
                         Name = fields[JournalEntry.COL_NAME],
                         Frommod = fields[JournalEntry.COL_FROMMOD],
-                        Fromid = frommod,
+                        Fromid = fromId,
                         Tomod = fields[JournalEntry.COL_TOMOD],
-                        Toid = tomod,
+                        Toid = toId,
                         Action = act
                     };
                     res.Add(je);

@@ -263,9 +263,9 @@ namespace VALRABEX.Sync.Processor {
 			ExchangeSyncTemplate template = InitAdaptersForItem (item);
 			if (template == null)
 				return false;
-			string templateScope =  template.Id;
+			string templateId =  template.Id;
 			string scope = item.GetScope();
-			string action = scope + "::" + templateScope;
+			string action = scope + "::" + templateId;
 
 			// Uses the same scope::template key that Synch stores its watermark under, so the
 			// cache window matches the incremental query.
@@ -417,8 +417,7 @@ namespace VALRABEX.Sync.Processor {
 			}
 			DateTime timeStart = DateTime.Now;
 			string repoId = this.FromAdapter.RepositoryName + "2" + this.ToAdapter.RepositoryName;
-			string templateScope = scope;
-			string action1 = templateScope + "::" + action;
+			string watermarkKey = scope + "::" + action;
 
 			OnStatus ("Synchronizing " + moduleFor + " from " + FromAdapter.RepositoryName + " to " + moduleTo + " " + ToAdapter.RepositoryName);
 
@@ -443,7 +442,7 @@ namespace VALRABEX.Sync.Processor {
 				if (string.IsNullOrEmpty (forId)) {
 					try {
 						if (!ForceFull) {
-							lastUpdate = History.GetLastUpdate (action1, updatedSince);
+							lastUpdate = History.GetLastUpdate (watermarkKey, updatedSince);
 						} else {
 							log.Debug ("Fullsync ON");
 						}
@@ -584,7 +583,7 @@ namespace VALRABEX.Sync.Processor {
 					if (ParentItem != null)
 						mItem ["_ParentItem"] = ParentItem.To;
 
-					log.Debug("@@@ " + action1);
+					log.Debug("@@@ " + watermarkKey);
 					this.SyncForId = leftItem.Id;
 					string newItemId = mItem.Id;
 					// First pass: rules that need no target ID. They run before the save. A failed
@@ -666,15 +665,15 @@ namespace VALRABEX.Sync.Processor {
 			// moves it, so one on-demand item can't make the next regular pass skip other changes.
 			if (string.IsNullOrEmpty (forId)) {
 				if (GlobalOptions.VerboseCRM) {
-					log.Debug ("Last Sync Time: " + updatedTime + " for:" + action1);
+					log.Debug ("Last Sync Time: " + updatedTime + " for:" + watermarkKey);
 				}
 				// This is reached even if some items failed inside the loop, because their
 				// exceptions are caught per item. A failed read of the left side returns earlier
 				// and leaves the watermark unchanged.
-				History.SetLastUpdate (updatedTime, action1);
+				History.SetLastUpdate (updatedTime, watermarkKey);
 			}
 			if (added > 0 || changed > 0) {
-				log.Debug ("Synch done in: " + (DateTime.Now - timeStart) + " Added:" + added + " S'ed:" + changed + " :" + action1);
+				log.Debug ("Synch done in: " + (DateTime.Now - timeStart) + " Added:" + added + " S'ed:" + changed + " :" + watermarkKey);
 			}
 			TotalSynchTime += DateTime.Now - timeStart;
 			return true;

@@ -202,7 +202,7 @@ namespace VALRABEX.Sync.Processor
 
             foreach (PullSubscriptionInfo pull in this.Pulls) {
                 try {
-                    int mae_pulls = 0;
+                    int extraPageCount = 0;
                     int events = 0;
                     Dictionary<string, int> uniqueEventItems = new Dictionary<string, int>();
 
@@ -220,7 +220,7 @@ namespace VALRABEX.Sync.Processor
 
                             if (VALRABEX.Sync.Settings.GlobalOptions.VerboseEvents) {
                                 log.Debug("Checking event: " + event1.EventType + " OldItemId: " + (event1.OldItemId) + ": ItemId: " + event1.ItemId
-                                    + " OldFolderId: " + ((event1 as NotificationEvent).OldParentFolderId) + " FolderId: " + ((event1 as NotificationEvent).ParentFolderId));
+                                    + " OldFolderId: " + event1.OldParentFolderId + " FolderId: " + event1.ParentFolderId);
                             }
 
                             // The same item often appears several times across pages of one pull;
@@ -366,7 +366,7 @@ namespace VALRABEX.Sync.Processor
                             // Caps the pages read in one check so one busy mailbox cannot hold the
                             // loop; -1 means no cap. With a cap of 5, up to 6 extra pages follow
                             // the first.
-                            if (++mae_pulls > FolderMonitor.MaxPullRetryCount && FolderMonitor.MaxPullRetryCount != -1) {
+                            if (++extraPageCount > FolderMonitor.MaxPullRetryCount && FolderMonitor.MaxPullRetryCount != -1) {
                                 break;
                             }
                         } else {

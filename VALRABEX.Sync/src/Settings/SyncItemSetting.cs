@@ -37,11 +37,9 @@ namespace VALRABEX.Sync.Settings {
 			// A stored "Folder" option overrides the serialized path, so the path text and every
 			// child path are rewritten from the old prefix to the stored one.
 			if(UserSyncSettings.ExchangeSugarSyncSettings != null) {
-				var fo = GetOption("Folder");
-				if (fo != null) {
-					var q = FolderText;
-					var w = fo.Value;
-					UpdateFolderPath(q, w);
+				var option = GetOption("Folder");
+				if (option != null) {
+					UpdateFolderPath(FolderText, option.Value);
 				}
 			}
 		}
@@ -92,9 +90,9 @@ namespace VALRABEX.Sync.Settings {
 		[LDescription("$attrEnabledDescription")]
 		public bool Enabled {
 			get {
-				var f = GetOption("Enabled");
+				var option = GetOption("Enabled");
 				// Stored as "y"/"n"; any other stored text reads as disabled.
-				return f != null ? f.Value == "y" : _enabled; 
+				return option != null ? option.Value == "y" : _enabled; 
 			}
 			set {
 				
@@ -134,8 +132,7 @@ namespace VALRABEX.Sync.Settings {
 					// Only a root item stores its folder, since children inherit the path through
 					// Init.
 					if(ParentSyncItem == null) {
-						var v = ExchangeFolder.Path.ToPath('\\');
-						SetOptionValue("Folder", v);
+						SetOptionValue("Folder", ExchangeFolder.Path.ToPath('\\'));
 					}
 				}
 			}
@@ -146,10 +143,10 @@ namespace VALRABEX.Sync.Settings {
 		[Browsable(false), XmlIgnore]
 		public DateTime SyncBeginTime {
 			get {
-				var a = GetOption("SyncBeginTime");
+				var option = GetOption("SyncBeginTime");
 				// The stored text is parsed, converted to UTC, then relabelled Local without
 				// shifting the clock value.
-				return a != null ? DateTime.SpecifyKind(DTUtils.parseDateTime(a.Value).ToUniversalTime(), DateTimeKind.Local) : _syncBeginTime; 
+				return option != null ? DateTime.SpecifyKind(DTUtils.parseDateTime(option.Value).ToUniversalTime(), DateTimeKind.Local) : _syncBeginTime; 
 			}
 			set {
 				if (IsCommon || IsInCommonFolder()) {
@@ -176,8 +173,8 @@ namespace VALRABEX.Sync.Settings {
 			}
 
 			get {
-				var q = GetOption("TriggerItems");
-				return q != null ? q.Value : _triggerItems; 
+				var option = GetOption("TriggerItems");
+				return option != null ? option.Value : _triggerItems; 
 			}
 		}
 
@@ -252,10 +249,10 @@ namespace VALRABEX.Sync.Settings {
 		}
 
 		public string GetCommonPrefixId() {
-			var scid = string.Empty;
+			var commonPrefix = string.Empty;
 			if (IsInCommonFolder()) {
 				// Here UserSyncSettings is itself the shared settings, so its Id is the prefix.
-				scid = ((CommonSyncSettings)UserSyncSettings).Id + ".";
+				commonPrefix = ((CommonSyncSettings)UserSyncSettings).Id + ".";
 			} else if (IsCommon) {
 				var x = this;
 				// Walks up to the nearest ancestor that knows which shared settings it came from.
@@ -264,24 +261,24 @@ namespace VALRABEX.Sync.Settings {
 				}
 
 				if (x.CommonSyncSettings != null) {
-					scid = x.CommonSyncSettings.Id + ".";
+					commonPrefix = x.CommonSyncSettings.Id + ".";
 				}
 			}
 
-			return scid;
+			return commonPrefix;
 		}
 
 		public SyncItemOptionValue GetOption(string id) {
 			if (UserSyncSettings != null) {
 				SyncItemOptionValue ret = null;				
 
-				var scid = GetCommonPrefixId();
+				var commonPrefix = GetCommonPrefixId();
 
 				// Lookup order: prefixed shared key, then unprefixed key in the global list, then
 				// the item's own option list.
-				if (!string.IsNullOrEmpty(scid)) {
+				if (!string.IsNullOrEmpty(commonPrefix)) {
 					ret = UserSyncSettings.ExchangeSugarSyncSettings.OptionValues
-						.GetOptionValueById(scid + GetFullTemplateId() + "." + id, false);
+						.GetOptionValueById(commonPrefix + GetFullTemplateId() + "." + id, false);
 				}
 
 				if (ret == null) {
@@ -303,12 +300,12 @@ namespace VALRABEX.Sync.Settings {
 
 		public void SetOptionValue(string id, string value) {
 			if (IsInCommonFolder() || IsCommon) {
-				var scid = GetCommonPrefixId();
+				var commonPrefix = GetCommonPrefixId();
 
 				// Global entry is created if missing; an empty prefix writes to the unprefixed
 				// key.
 				var ret = UserSyncSettings.ExchangeSugarSyncSettings.OptionValues
-					.GetOptionValueById(scid + GetFullTemplateId() + "." + id, true);
+					.GetOptionValueById(commonPrefix + GetFullTemplateId() + "." + id, true);
 
 				ret.Value = value;
 			} else {

@@ -9,7 +9,8 @@ using VALRABEX.Common.Locale;
 
 namespace VALRABEX.Sync {
   public partial class GlobalOptionsDialog : Form {
-    private bool saved;
+    // True once the shared settings match the file again, after OK saved them or Cancel reloaded them.
+    private bool matchesFile;
 
     public GlobalOptionsDialog() {
       InitializeComponent();
@@ -62,7 +63,7 @@ namespace VALRABEX.Sync {
       }
 
       Settings.GlobalOptions.SharedInstance.Save();
-      saved = true;
+      matchesFile = true;
 
       Close();
     }
@@ -71,11 +72,12 @@ namespace VALRABEX.Sync {
       // Edits from the grid are already in SharedInstance, so Cancel reloads the settings rather
       // than just closing; the button's DialogResult closes the form.
       Settings.GlobalOptions.Reload();
+      matchesFile = true;
     }
 
     protected override void OnFormClosed(FormClosedEventArgs e) {
-      // Any way of closing without OK drops the unsaved grid edits.
-      if (!saved) {
+      // Any other way of closing, such as the title-bar button, drops the unsaved grid edits too.
+      if (!matchesFile) {
         Settings.GlobalOptions.Reload();
       }
       base.OnFormClosed(e);

@@ -841,8 +841,7 @@ namespace VALRABEX.Sync
         private static bool ValidateRedirectionUrlCallback(string url)
         {
             Log("ValidateRedirectionUrlCallback: " + url);
-            Uri redirectionUri;
-            return Uri.TryCreate(url, UriKind.Absolute, out redirectionUri) && redirectionUri.Scheme == Uri.UriSchemeHttps;
+            return AutodiscoverRedirectionCallback(url);
         }
 
         public bool Discover()

@@ -317,7 +317,7 @@ namespace VALRABEX.B.Sugar.Soap
         {
             string resultString = InvokeRestString(method, oauth_token, rest_data, HTTP_METHOD);
             Console.WriteLine(method + " returned: " + (resultString ?? "").Length);
-            int intOut = -1;
+            int intOut;
             if (!Int32.TryParse(resultString, out intOut))
                 intOut = -1;
             return intOut;

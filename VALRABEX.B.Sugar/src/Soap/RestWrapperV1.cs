@@ -128,7 +128,7 @@ namespace VALRABEX.B.Sugar.Soap
         public int InvokeRestInt(string method, object rest_data)
         {
             string resultString = InvokeRestString(method, rest_data);
-            int intOut = -1;
+            int intOut;
             if (!Int32.TryParse(resultString, out intOut))
                 intOut = -1;
             return intOut;

@@ -536,17 +536,22 @@ namespace VALRABEX.Sync.Journal {
             bool ret = false;
             inTree = inTree.Substring(2);
             if (recursive) {
-                string dir = Enum.GetNames(typeof(ExchangeSyncDirection)).OrderByDescending(n => n.Length).FirstOrDefault(n => inTree.EndsWith(n)) ?? "";
-                string scopePart = inTree.Substring(0, inTree.Length - dir.Length);
-                if (inJournal.EndsWith(dir) && inJournal.Substring(0, inJournal.Length - dir.Length).Contains(scopePart)) {
-                    ret = true;
-                }
+                ret = ContainsScope(inTree, inJournal);
             } else {
                 if (inJournal.EndsWith(inTree)) {
                     ret = true;
                 }
             }
             return ret;
+        }
+
+        /// <summary>
+        /// Both end in a direction name; inJournal ends in the same one and, before it, holds the
+        /// scope of inTree, so the entries of child scopes count too.
+        /// </summary>
+        static internal bool ContainsScope(string inTree, string inJournal) {
+            string dir = Enum.GetNames(typeof(ExchangeSyncDirection)).OrderByDescending(n => n.Length).FirstOrDefault(n => inTree.EndsWith(n)) ?? "";
+            return inJournal.EndsWith(dir) && inJournal.Substring(0, inJournal.Length - dir.Length).Contains(inTree.Substring(0, inTree.Length - dir.Length));
         }
     }
 }

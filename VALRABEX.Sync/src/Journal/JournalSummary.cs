@@ -171,12 +171,10 @@ namespace VALRABEX.Sync.Journal {
             bool ret = false;
             inTree = inTree.Substring(2);
             if (recursive) {
-                // Keys end in direction + '#' + action; a child scope holds the scope part and
-                // ends in the same suffix.
-                int hash = inTree.LastIndexOf('#');
-                string dir = Enum.GetNames(typeof(ExchangeSyncDirection)).OrderByDescending(n => n.Length).FirstOrDefault(n => inTree.Substring(0, hash).EndsWith(n)) ?? "";
-                string suffix = inTree.Substring(hash - dir.Length);
-                if (inJournal.EndsWith(suffix) && inJournal.Substring(0, inJournal.Length - suffix.Length).Contains(inTree.Substring(0, hash - dir.Length))) {
+                // Keys end in '#' + action, which must match; before it they compare as the
+                // journal's scope and direction do.
+                string action = inTree.Substring(inTree.LastIndexOf('#'));
+                if (inJournal.EndsWith(action) && JournalFile.ContainsScope(inTree.Substring(0, inTree.Length - action.Length), inJournal.Substring(0, inJournal.Length - action.Length))) {
                     ret = true;
                 }
             } else {

@@ -380,18 +380,14 @@ namespace VALRABEX.Sync.Journal
                         }
                         catch (Exception)
                         {
-                            filterValue = null;
-                            RaiseListChangedEvents = true;
-                            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+                            DropFailedFilter();
                             throw;
                         }
                         ApplyMultiFilter();
                     }
                     else
                     {
-                        filterValue = null;
-                        RaiseListChangedEvents = true;
-                        OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+                        DropFailedFilter();
                         throw new ArgumentException("Filter is not in the format: propName = 'value'.");
                     }
                     RaiseListChangedEvents = true;
@@ -399,6 +395,16 @@ namespace VALRABEX.Sync.Journal
                     OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
                 }
             }
+        }
+
+        /// <summary>
+        /// A filter text that fails leaves no filter set, and bound controls are told of the full list.
+        /// </summary>
+        private void DropFailedFilter()
+        {
+            filterValue = null;
+            RaiseListChangedEvents = true;
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
 
         /// <summary>

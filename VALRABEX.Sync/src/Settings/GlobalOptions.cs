@@ -1083,12 +1083,7 @@ namespace VALRABEX.Sync.Settings
                 else
                 {
                     // config file does not exist
-                    go = new GlobalOptions()
-                    {
-                        DataRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalDataFolder")),
-                        TemplatesRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalTemplatesFolder")),
-                        EndpointUrl = LS.S("$globalEndpointUrl"),
-                    };
+                    go = CreateDefault(LS);
                     go.LS = LS;
                     if (!Directory.Exists(go.DataRoot))
                     {
@@ -1116,12 +1111,7 @@ namespace VALRABEX.Sync.Settings
                     try { File.Copy(sAppConfigPath, sAppConfigPath + ".bak", true); }
                     catch (Exception ce) { log.Error("Could not copy '" + sAppConfigPath + "'", ce); }
                 }
-                go = new GlobalOptions()
-                {
-                    DataRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalDataFolder")),
-                    TemplatesRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalTemplatesFolder")),
-                    EndpointUrl = LS.S("$globalEndpointUrl"),
-                };
+                go = CreateDefault(LS);
             }
             // MessageFilter is [XmlIgnore], so it is always read from its own text file here,
             // including on the fallback path after a failed load. Setting LS after the try covers
@@ -1130,6 +1120,16 @@ namespace VALRABEX.Sync.Settings
             go.MessageFilter = LoadMessageFilter(LS);
             go.LS = LS;
             return go;
+        }
+
+        private static GlobalOptions CreateDefault(LocState LS)
+        {
+            return new GlobalOptions()
+            {
+                DataRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalDataFolder")),
+                TemplatesRoot = Environment.ExpandEnvironmentVariables(LS.S("$globalTemplatesFolder")),
+                EndpointUrl = LS.S("$globalEndpointUrl"),
+            };
         }
         #endregion
 

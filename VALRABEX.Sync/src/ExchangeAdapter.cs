@@ -337,7 +337,7 @@ namespace VALRABEX.Sync {
 						// A master is rewritten as a daily pattern from NumberOfOccurrences and
 						// Interval, starting at the appointment's start. int.Parse throws when
 						// either field is missing or not a number. The outer catch then logs the
-						// error, and the update is not sent.
+						// error and rethrows it, and the update is not sent.
 						if (item["AppointmentType"] + "" == "RecurringMaster") {
 							Recurrence.DailyPattern dp = new Recurrence.DailyPattern();
 							dp.NumberOfOccurrences = int.Parse(item["NumberOfOccurrences"] + "");
@@ -358,6 +358,7 @@ namespace VALRABEX.Sync {
 				}
 			} catch (Exception ex) {
 				log.Error("SaveItem", ex);
+				throw;
 			}
 		}
 
@@ -514,6 +515,7 @@ namespace VALRABEX.Sync {
 				}
 			} catch (Exception ex) {
 				log.Error("SaveItem", ex);
+				throw;
 			}
 		}
 
@@ -1647,7 +1649,7 @@ namespace VALRABEX.Sync {
 					System.Threading.Thread.Sleep(retryIntervalMs);
 					if (retry + 1 == retryCount) {
 						// After the last failed try the exception is rethrown, and SaveItem's
-						// catch logs it.
+						// catch logs it and passes it on.
 						throw ex;
 					}
 					continue;

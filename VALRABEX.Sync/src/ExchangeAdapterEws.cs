@@ -476,7 +476,7 @@ namespace VALRABEX.Sync
 			string type = item["AppointmentType"]?.ToString() ?? "";
 			// A RecurringMaster always gets a daily pattern starting at the appointment start.
 			// Missing or non-numeric NumberOfOccurrences or Interval make int.Parse throw, which
-			// is caught by the outer catch, and the item is then not updated.
+			// the outer catch logs and rethrows, and the item is then not updated.
 			if (type == "RecurringMaster")
 			{
 			    Recurrence.DailyPattern rec = new Recurrence.DailyPattern();
@@ -509,6 +509,7 @@ namespace VALRABEX.Sync
 	    catch (System.Exception ex)
 	    {
 		log.Error("SaveItem", ex);
+		throw;
 	    }
 	}
         
@@ -715,6 +716,7 @@ namespace VALRABEX.Sync
         catch (System.Exception ex)
         {
             log.Error("SaveItem", ex);
+            throw;
         }
     }
 

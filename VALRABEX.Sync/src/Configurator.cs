@@ -496,8 +496,16 @@ namespace VALRABEX.Sync
 		private void DoSave()
 		{
             // Writes to SyncSettingsPath and clears the modified flag, which disables both Save
-            // controls.
-            this.SyncSettings.Save(this.SyncSettingsPath);
+            // controls. A failed write is shown, and the settings stay modified.
+            try
+            {
+                this.SyncSettings.Save(this.SyncSettingsPath);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Loc.S("$appname"));
+                return;
+            }
             SetModified(false);
         }
 
@@ -630,8 +638,17 @@ namespace VALRABEX.Sync
 
         public void DoShowWizard()
         {
-            ProfileWizard.DoShowWizard(this, this.SyncSettings);
-            SetModified(false);
+            try
+            {
+                ProfileWizard.DoShowWizard(this, this.SyncSettings);
+                SetModified(false);
+            }
+            catch (Exception ex)
+            {
+                // The wizard's changes could not be written, so they stay to be saved.
+                MessageBox.Show(ex.Message, Loc.S("$appname"));
+                SetModified(true);
+            }
             UpdateUserList();
         }
 

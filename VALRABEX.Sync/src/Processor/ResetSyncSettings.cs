@@ -45,8 +45,16 @@ namespace VALRABEX.Sync.Processor
             TimeSpan ts = new TimeSpan(dateTimePickerTime.Value.Hour, dateTimePickerTime.Value.Minute, dateTimePickerTime.Value.Second);
             SIS.SyncBeginTime = this.dateTimePickerDate.Value.Add(ts);
             // The new begin time is saved before any user is touched, so it persists even if a
-            // user reset does not happen.
-            SIS.UserSyncSettings.ExchangeSugarSyncSettings.Save(SIS.UserSyncSettings.ExchangeSugarSyncSettings.Path);
+            // user reset does not happen. When it cannot be saved, no user is reset.
+            try
+            {
+                SIS.UserSyncSettings.ExchangeSugarSyncSettings.Save(SIS.UserSyncSettings.ExchangeSugarSyncSettings.Path);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Loc.S("$appname"));
+                return;
+            }
 
             foreach (ListViewItem lvi in listViewUsers.Items)
             {

@@ -430,8 +430,8 @@ namespace VALRABEX.Sync.Settings
         }
 
         /// <summary>
-        /// Errors are logged and swallowed, so the caller gets no failure signal. Path and IsNew
-        /// change only after a successful write.
+        /// Errors are logged and passed on to the caller. Path and IsNew change only after a
+        /// successful write.
         /// </summary>
         public void Save(string path)
         {
@@ -456,6 +456,7 @@ namespace VALRABEX.Sync.Settings
             catch (Exception e)
             {
                 log.Debug("Could not save 'ExchangeSugarSyncSettings'", e);
+                throw;
             }
         }
 

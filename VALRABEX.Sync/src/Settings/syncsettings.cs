@@ -721,10 +721,32 @@ namespace VALRABEX.Sync.Settings
 
         [PasswordPropertyText(true)]
         [Category("Web Proxy")]
-        [XmlAttribute("HttpProxyPassword")]
+        [XmlIgnore]
         [LDisplayName("$attrHttpProxyPassword")]
         [LDescription("$attrHttpProxyPasswordDescription")]
         public string HttpProxyPassword { get; set; }
+
+        /// <summary>
+        /// Reads the plain text that older files hold; it is never written again.
+        /// </summary>
+        [Browsable(false)]
+        [XmlAttribute("HttpProxyPassword")]
+        public string HttpProxyPasswordPlain
+        {
+            get { return null; }
+            set { HttpProxyPassword = value; }
+        }
+
+        /// <summary>
+        /// The proxy password is stored encrypted, as the Password attribute is.
+        /// </summary>
+        [Browsable(false)]
+        [XmlAttribute("HttpProxyPasswordEnc")]
+        public string HttpProxyPasswordEnc
+        {
+            get { return String.IsNullOrEmpty(HttpProxyPassword) ? null : Crypto.EncryptStringAES(HttpProxyPassword, "<PASSWORD_ENCRYPTION_KEY>"); }
+            set { HttpProxyPassword = String.IsNullOrEmpty(value) ? "" : Crypto.DecryptStringAES(value, "<PASSWORD_ENCRYPTION_KEY>"); }
+        }
 
         [Browsable(false)]
         [XmlAttribute("Password")]

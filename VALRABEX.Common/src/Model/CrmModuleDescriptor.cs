@@ -243,7 +243,7 @@ namespace VALRABEX.Common.Model
         
         /// <summary>
         /// Builds a default layout from the live field list, then sorts it and writes it to
-        /// vardefs\&lt;name&gt;.xml. The file is written under the root name CrmModuleDescriptor.
+        /// vardefs\&lt;name&gt;.xml. The file is written under the root name SugarModuleDescriptor.
         /// </summary>
         public void Dump()
         {
@@ -419,7 +419,7 @@ namespace VALRABEX.Common.Model
             Stream stm = File.Create( Path.Combine( ResMgr.LocalResourceRoot, "vardefs\\" + name + ".xml" ) ); 
 
             // http://msdn.microsoft.com/library/default.asp?url=/library/en-us/cpref/html/frlrfSystemXmlSerializationXmlSerializer.asp
-            XmlSerializer serializer = new XmlSerializer( typeof( CrmModuleDescriptor ) );
+            XmlSerializer serializer = new XmlSerializer( typeof( CrmModuleDescriptor ), new XmlRootAttribute( "SugarModuleDescriptor" ) );
             serializer.Serialize( stm, this );
             stm.Close(); 
         }

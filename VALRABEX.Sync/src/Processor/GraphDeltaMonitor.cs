@@ -20,8 +20,8 @@ namespace VALRABEX.Sync.Processor
         private ExchangeConnectorGraph graphConnector;
         private string userEmail;
         /// <summary>
-        /// Keys are "messages:", "contacts:" or "events:" plus the folder id, so one folder id can
-        /// hold separate links per item kind.
+        /// Keys are "messages:", "contacts:" or "events:" plus the folder id and the setting's sync
+        /// name, so one folder id holds separate links per item kind and per setting.
         /// </summary>
         private Dictionary<string, string> deltaLinks = new Dictionary<string, string>();
         private Dictionary<string, List<SyncItemSetting>> folderMonitors = new Dictionary<string, List<SyncItemSetting>>();
@@ -67,7 +67,7 @@ namespace VALRABEX.Sync.Processor
         public List<PendingItem> CheckMessagesDelta(string folderId, SyncItemSetting syncItem)
         {
             List<PendingItem> results = new List<PendingItem>();
-            string deltaKey = "messages:" + folderId;
+            string deltaKey = "messages:" + folderId + ":" + syncItem.MakeSynchFullName();
             string url;
 
             // A cached link already encodes the original query, so the select list below applies
@@ -108,7 +108,7 @@ namespace VALRABEX.Sync.Processor
         public List<PendingItem> CheckContactsDelta(string folderId, SyncItemSetting syncItem)
         {
             List<PendingItem> results = new List<PendingItem>();
-            string deltaKey = "contacts:" + folderId;
+            string deltaKey = "contacts:" + folderId + ":" + syncItem.MakeSynchFullName();
             string url;
 
             if (deltaLinks.ContainsKey(deltaKey))
@@ -153,7 +153,7 @@ namespace VALRABEX.Sync.Processor
         public List<PendingItem> CheckEventsDelta(string folderId, SyncItemSetting syncItem)
         {
             List<PendingItem> results = new List<PendingItem>();
-            string deltaKey = "events:" + folderId;
+            string deltaKey = "events:" + folderId + ":" + syncItem.MakeSynchFullName();
             string url;
 
             if (deltaLinks.ContainsKey(deltaKey))
@@ -254,7 +254,7 @@ namespace VALRABEX.Sync.Processor
                     switch (folderType)
                     {
                         case "IPF.Contact":
-                            deltaKey = "contacts:" + graphFolderId;
+                            deltaKey = "contacts:" + graphFolderId + ":" + syncItem.MakeSynchFullName();
                             if (graphFolderId == "contacts")
                             {
                                 url = GraphBaseUrl + "/users/" + userEmail + "/contacts/delta?$select=id";
@@ -265,14 +265,14 @@ namespace VALRABEX.Sync.Processor
                             }
                             break;
                         case "IPF.Appointment":
-                            deltaKey = "events:" + graphFolderId;
+                            deltaKey = "events:" + graphFolderId + ":" + syncItem.MakeSynchFullName();
                             string startDateTime = DateTime.UtcNow.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ssZ");
                             string endDateTime = DateTime.UtcNow.AddDays(365).ToString("yyyy-MM-ddTHH:mm:ssZ");
                             url = string.Format("{0}/users/{1}/calendarView/delta?$select=id&startDateTime={2}&endDateTime={3}",
                                 GraphBaseUrl, userEmail, startDateTime, endDateTime);
                             break;
                         default:
-                            deltaKey = "messages:" + graphFolderId;
+                            deltaKey = "messages:" + graphFolderId + ":" + syncItem.MakeSynchFullName();
                             url = GraphBaseUrl + "/users/" + userEmail + "/mailFolders/" + graphFolderId + "/messages/delta?$select=id";
                             break;
                     }

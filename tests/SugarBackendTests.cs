@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using VALRABEX.B.Sugar;
 using VALRABEX.B.Sugar.Soap;
 using VALRABEX.Common;
@@ -75,6 +77,24 @@ public class SugarBackendTests : IClassFixture<SugarServer>
         Assert.True(adapter.DeleteItem(contact));
         Assert.Null(adapter.GetItemById("Contacts", contact.Id));
         Assert.Empty(adapter.FindItems("Contacts", new Hashtable { { "email1", "jane@example.test" } }, 5));
+    }
+
+    [Fact]
+    public void AModuleLayoutWithoutAFileIsWrittenAsTheNextLoadReadsIt()
+    {
+        SugarWrapper w = Connect("admin", "adminpw");
+        string root = ResMgr.LocalResourceRoot;
+        ResMgr.LocalResourceRoot = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(ResMgr.LocalResourceRoot, "vardefs"));
+        try
+        {
+            CrmModuleDescriptor.GetDescriptor(w.ToolContext, "Leads");
+            Assert.Equal("SugarModuleDescriptor", XDocument.Load(Path.Combine(ResMgr.LocalResourceRoot, "vardefs", "Leads.xml")).Root.Name.LocalName);
+        }
+        finally
+        {
+            ResMgr.LocalResourceRoot = root;
+        }
     }
 
     [Fact]

@@ -95,13 +95,17 @@ public class SyncEngineTests : IClassFixture<SyncService>
     {
         ExchangeSugarSyncSettings saved = NewProfile();
         saved.UserSyncSettings[0].AllSyncSettings[0].SetOptionValue("SyncDeleted", "y");
+        saved.ExchangeConnectionSettings.HttpProxyPassword = "proxypw";
         saved.Save(saved.Path);
+        Assert.ThrowsAny<IOException>(() => saved.Save(Path.Combine(saved.Path, "blocked")));
 
         ExchangeSugarSyncSettings ess = ExchangeSugarSyncSettings.Load(saved.Path, true, go);
 
         Assert.Equal("Test profile", ess.Description);
         Assert.Equal("pw", ess.ExchangeConnectionSettings.Password);
         Assert.DoesNotContain("\"pw\"", File.ReadAllText(saved.Path));
+        Assert.Equal("proxypw", ess.ExchangeConnectionSettings.HttpProxyPassword);
+        Assert.DoesNotContain("proxypw", File.ReadAllText(saved.Path));
         UserSyncSettings uss = Assert.Single(ess.UserSyncSettings);
         Assert.Equal("alice@example.test", uss.ExchangeUserId);
         Assert.Equal("sally", uss.SugarUserId);
@@ -288,6 +292,9 @@ public class SyncEngineTests : IClassFixture<SyncService>
         Assert.Equal("ann@example.test", read["Email1Address"]);
         Assert.Equal("Dr.", read["Title"]);
         Assert.Equal("Ann Lee", read.Name);
+
+        Assert.True(adapter.DeleteItem(read));
+        Assert.ThrowsAny<Exception>(() => adapter.SaveItem(contact));
     }
 
     [Fact]

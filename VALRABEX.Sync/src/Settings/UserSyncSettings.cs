@@ -311,11 +311,17 @@ namespace VALRABEX.Sync.Settings
 
 				if (sa) {
 					// Saves the merged view, shared items included, to a new shared file; the
-					// user's own overrides are then cleared and everything reloaded.
+					// user's own overrides are then cleared and everything reloaded. When the
+					// file cannot be written, the user's items stay as they are.
 					var a = AllSyncSettings.Clone();
 					var c = new CommonSyncSettings();
 					c.SyncItemSettings.AddRange(a);
-					c.Save(sfd.FileName);
+					try {
+						c.Save(sfd.FileName);
+					} catch (Exception ex) {
+						MessageBox.Show(ex.Message, Loc.S("$appname"));
+						return;
+					}
 					ExchangeSugarSyncSettings.AddCommonSettingId(Path.GetFileNameWithoutExtension(sfd.FileName));
 
 					SyncItemSettings.Clear();

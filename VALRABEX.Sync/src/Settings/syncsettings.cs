@@ -543,7 +543,7 @@ namespace VALRABEX.Sync.Settings
             {
                 var ser = new XmlSerializer(typeof(CommonSyncSettings));
                 // FileMode.Create truncates an existing file. Id changes only if serializing
-                // succeeded; failures are only logged.
+                // succeeded; failures are logged and passed on.
                 Stream xmlStream = File.Open(path, FileMode.Create);
                 ser.Serialize(xmlStream, this);
                 xmlStream.Close();
@@ -552,6 +552,7 @@ namespace VALRABEX.Sync.Settings
             catch (Exception e)
             {
                 log.Debug("Could not save 'CommonSyncSettings'", e);
+                throw;
             }
         }
     }

@@ -577,10 +577,11 @@ namespace VALRABEX.Sync.Settings
                     }
                 }
             }
-            // Removal happens after the scan so indices stay valid during the comparison loops.
+            // Removal happens after the scan so indices stay valid during the comparison loops. It
+            // goes by reference, as Remove would take the first pair that Equals a later one.
             foreach (UserSyncSettings uss in dups)
             {
-                UserSyncSettings.Remove(uss);
+                UserSyncSettings.RemoveAll(u => ReferenceEquals(u, uss));
             }
         }
     }

@@ -164,8 +164,8 @@ namespace VALRABEX.Sync.Processor
             {
                 // The window runs from 30 days back to 365 days ahead of now. It is fixed into the
                 // first link, so later rounds keep that window until the link is dropped.
-                string startDateTime = DateTime.UtcNow.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ssZ");
-                string endDateTime = DateTime.UtcNow.AddDays(365).ToString("yyyy-MM-ddTHH:mm:ssZ");
+                string startDateTime = DateTime.UtcNow.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
+                string endDateTime = DateTime.UtcNow.AddDays(365).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
                 // This uses the mailbox calendar view, not the folder id, so every registered
                 // appointment folder watches the same calendar under different keys.
                 url = string.Format("{0}/users/{1}/calendarView/delta?$select=id,subject,lastModifiedDateTime&startDateTime={2}&endDateTime={3}",
@@ -266,8 +266,8 @@ namespace VALRABEX.Sync.Processor
                             break;
                         case "IPF.Appointment":
                             deltaKey = "events:" + graphFolderId + ":" + syncItem.MakeSynchFullName();
-                            string startDateTime = DateTime.UtcNow.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ssZ");
-                            string endDateTime = DateTime.UtcNow.AddDays(365).ToString("yyyy-MM-ddTHH:mm:ssZ");
+                            string startDateTime = DateTime.UtcNow.AddDays(-30).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
+                            string endDateTime = DateTime.UtcNow.AddDays(365).ToString("yyyy-MM-ddTHH:mm:ssZ", System.Globalization.CultureInfo.InvariantCulture);
                             url = string.Format("{0}/users/{1}/calendarView/delta?$select=id&startDateTime={2}&endDateTime={3}",
                                 GraphBaseUrl, userEmail, startDateTime, endDateTime);
                             break;

@@ -118,6 +118,19 @@ public class SyncEngineTests : IClassFixture<SyncService>
     }
 
     [Fact]
+    public void AnAgentStartKeepsTheFirstOfTwoEqualUserPairs()
+    {
+        ExchangeSugarSyncSettings ess = NewProfile();
+        ess.UserSyncSettings.Add(new UserSyncSettings { ExchangeUserId = "alice@example.test", SugarUserId = "sally", ExchangeSugarSyncSettings = ess });
+        ess.Save(ess.Path);
+
+        SyncProcessor.IterationsInit(ess.Path, true, false);
+
+        Assert.NotEmpty(Assert.Single(SyncProcessor.ProcessorInstance.SyncSettings.UserSyncSettings).AllSyncSettings);
+        SyncProcessor.ProcessorInstance.Finish();
+    }
+
+    [Fact]
     public void CommonScenarioItemsMergeWithTheUsersOwnAndKeepTheirChangesInTheProfile()
     {
         ExchangeSugarSyncSettings ess = NewProfile();
@@ -126,6 +139,7 @@ public class SyncEngineTests : IClassFixture<SyncService>
         common.SyncItemSettings.Add(NewItem("MeetingsS2E", "[Calendar]"));
         Directory.CreateDirectory(ess.ResolveDataItemPath("scenarios"));
         common.Save(ess.ResolveDataItemPath("scenarios/Base.xml"));
+        Assert.ThrowsAny<IOException>(() => common.Save(Path.Combine(ess.Path, "Blocked.xml")));
         ess.CommonSettingsId = "Base";
         ess.Init();
         SyncItemSetting meetings = ess.UserSyncSettings[0].AllSyncSettings[1];
